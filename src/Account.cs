@@ -1,0 +1,711 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+// Token: 0x02000016 RID: 22
+public class Account : MonoBehaviour
+{
+	// Token: 0x02000128 RID: 296
+	public enum GameState
+	{
+		// Token: 0x0400055E RID: 1374
+		TakedownRace,
+		// Token: 0x0400055F RID: 1375
+		MarkedMan,
+		// Token: 0x04000560 RID: 1376
+		GangTutorial,
+		// Token: 0x04000561 RID: 1377
+		GangRace,
+		// Token: 0x04000562 RID: 1378
+		BossRace,
+		// Token: 0x04000563 RID: 1379
+		TutorialCatchTheCriminal,
+		// Token: 0x04000564 RID: 1380
+		TutorialPrisonerTransport
+	}
+
+	// Token: 0x02000129 RID: 297
+	public enum LevelRanks
+	{
+		// Token: 0x04000566 RID: 1382
+		Nobody,
+		// Token: 0x04000567 RID: 1383
+		Novice,
+		// Token: 0x04000568 RID: 1384
+		Beginner,
+		// Token: 0x04000569 RID: 1385
+		Intermediate,
+		// Token: 0x0400056A RID: 1386
+		Advanced,
+		// Token: 0x0400056B RID: 1387
+		Expert
+	}
+
+	// Token: 0x0200012A RID: 298
+	public enum VideoState
+	{
+		// Token: 0x0400056D RID: 1389
+		None,
+		// Token: 0x0400056E RID: 1390
+		Fuel,
+		// Token: 0x0400056F RID: 1391
+		DoubleReward,
+		// Token: 0x04000570 RID: 1392
+		FreeMoney
+	}
+
+	// Token: 0x0200012B RID: 299
+	[Serializable]
+	public class Publication
+	{
+		// Token: 0x06000F05 RID: 3845 RVA: 0x000899A7 File Offset: 0x00087DA7
+		public Publication()
+		{
+		}
+
+		// Token: 0x04000571 RID: 1393
+		public string PackageName;
+
+		// Token: 0x04000572 RID: 1394
+		public string InterstitialAndroid;
+
+		// Token: 0x04000573 RID: 1395
+		public string Supersonic;
+
+		// Token: 0x04000574 RID: 1396
+		public string houseAd;
+
+		// Token: 0x04000575 RID: 1397
+		public string fullscreenHouseAd;
+
+		// Token: 0x04000576 RID: 1398
+		public string AnalyticsID;
+
+		// Token: 0x04000577 RID: 1399
+		public string FACEBOOK_APP_ID;
+
+		// Token: 0x04000578 RID: 1400
+		public string FACEBOOK_URL;
+	}
+
+	// Token: 0x0200015C RID: 348
+	[Serializable]
+	public class Gang
+	{
+		// Token: 0x060010F3 RID: 4339 RVA: 0x00093BAF File Offset: 0x00091FAF
+		public Gang()
+		{
+		}
+
+		// Token: 0x04000645 RID: 1605
+		public string Name;
+
+		// Token: 0x04000646 RID: 1606
+		public GameObject CarType;
+
+		// Token: 0x04000647 RID: 1607
+		public List<GameObject> CarTypes = new List<GameObject>();
+
+		// Token: 0x04000648 RID: 1608
+		public Texture2D BossSkin;
+
+		// Token: 0x04000649 RID: 1609
+		public Texture2D MemberSkin;
+
+		// Token: 0x0400064A RID: 1610
+		public Material Body;
+	}
+
+	// Token: 0x0200015E RID: 350
+	[Serializable]
+	public class Settings
+	{
+		// Token: 0x060010F5 RID: 4341 RVA: 0x00093BB7 File Offset: 0x00091FB7
+		public Settings()
+		{
+		}
+
+		// Token: 0x0400067C RID: 1660
+		public bool muteMusic = false;
+
+		// Token: 0x0400067D RID: 1661
+		public bool muteSound = false;
+
+		// Token: 0x0400067E RID: 1662
+		public bool useControls = true;
+
+		// Token: 0x0400067F RID: 1663
+		public bool autoDrift = true;
+	}
+
+	// Token: 0x02000163 RID: 355
+	[Serializable]
+	public class UpgradePreset
+	{
+		// Token: 0x060010FA RID: 4346 RVA: 0x00093C3F File Offset: 0x0009203F
+		public UpgradePreset()
+		{
+		}
+
+		// Token: 0x040006D1 RID: 1745
+		public List<int> values = new List<int>();
+	}
+
+	// Token: 0x02000164 RID: 356
+	[Serializable]
+	public class Car
+	{
+		// Token: 0x060010FB RID: 4347 RVA: 0x00093C48 File Offset: 0x00092048
+		public Car()
+		{
+		}
+
+		// Token: 0x040006D2 RID: 1746
+		public string Name;
+
+		// Token: 0x040006D3 RID: 1747
+		public GameObject Model;
+
+		// Token: 0x040006D4 RID: 1748
+		public GameObject GarageModel;
+
+		// Token: 0x040006D5 RID: 1749
+		public string Logo;
+
+		// Token: 0x040006D6 RID: 1750
+		public float StartSpeed = 0f;
+
+		// Token: 0x040006D7 RID: 1751
+		public float EndSpeed = 0f;
+
+		// Token: 0x040006D8 RID: 1752
+		public float StartTorque = 0f;
+
+		// Token: 0x040006D9 RID: 1753
+		public float EndTorque = 0f;
+
+		// Token: 0x040006DA RID: 1754
+		public float StartBrake = 0f;
+
+		// Token: 0x040006DB RID: 1755
+		public float EndBrake = 0f;
+
+		// Token: 0x040006DC RID: 1756
+		public float StartHandBrake = 0f;
+
+		// Token: 0x040006DD RID: 1757
+		public float EndHandBrake = 0f;
+
+		// Token: 0x040006DE RID: 1758
+		public float StartNitro = 0f;
+
+		// Token: 0x040006DF RID: 1759
+		public float EndNitro = 0f;
+
+		// Token: 0x040006E0 RID: 1760
+		[NonSerialized]
+		public float NitroBurnRate = 0.1f;
+
+		// Token: 0x040006E1 RID: 1761
+		[NonSerialized]
+		public float NitroFillRate = 0.1f;
+
+		// Token: 0x040006E2 RID: 1762
+		public float Nitro = 0f;
+
+		// Token: 0x040006E3 RID: 1763
+		public float StartHealth = 0f;
+
+		// Token: 0x040006E4 RID: 1764
+		public float EndHealth = 0f;
+
+		// Token: 0x040006E5 RID: 1765
+		public int HealthUpgrade = 1;
+
+		// Token: 0x040006E6 RID: 1766
+		public int PowerUpgrade = 1;
+
+		// Token: 0x040006E7 RID: 1767
+		public int TorqueUpgrade = 1;
+
+		// Token: 0x040006E8 RID: 1768
+		public float BrakeUpgrade = 1f;
+
+		// Token: 0x040006E9 RID: 1769
+		public float HandBrakeUpgrade = 1f;
+
+		// Token: 0x040006EA RID: 1770
+		public float NitroUpgrade = 1f;
+
+		// Token: 0x040006EB RID: 1771
+		public int UpgradePreset = 0;
+
+		// Token: 0x040006EC RID: 1772
+		public float scoreMultiplier;
+
+		// Token: 0x040006ED RID: 1773
+		public bool Unlocked = false;
+
+		// Token: 0x040006EE RID: 1774
+		public int Price;
+
+		// Token: 0x040006EF RID: 1775
+		public int DiamondPrice;
+
+		// Token: 0x040006F0 RID: 1776
+		public int LevelRequired;
+
+		// Token: 0x040006F1 RID: 1777
+		public bool inImport = false;
+
+		// Token: 0x040006F2 RID: 1778
+		public bool ImportedAndNotSeen = false;
+
+		// Token: 0x040006F3 RID: 1779
+		public float ImportTime;
+
+		// Token: 0x040006F4 RID: 1780
+		public float boughtTime = 0f;
+
+		// Token: 0x040006F5 RID: 1781
+		public int boughtDay = 0;
+
+		// Token: 0x040006F6 RID: 1782
+		public Material MenuMaterial;
+
+		// Token: 0x040006F7 RID: 1783
+		public int CarColor = 0;
+
+		// Token: 0x040006F8 RID: 1784
+		public List<Texture2D> Decals = new List<Texture2D>();
+
+		// Token: 0x040006F9 RID: 1785
+		public int SelectedDecal = 0;
+
+		// Token: 0x040006FA RID: 1786
+		public Account.CustomizeValues customizeValues;
+	}
+
+	// Token: 0x02000165 RID: 357
+	[Serializable]
+	public class CustomizeValues
+	{
+		// Token: 0x060010FC RID: 4348 RVA: 0x00093CFE File Offset: 0x000920FE
+		public CustomizeValues()
+		{
+		}
+
+		// Token: 0x040006FB RID: 1787
+		public int CarColor = 0;
+
+		// Token: 0x040006FC RID: 1788
+		public int Decal = 0;
+
+		// Token: 0x040006FD RID: 1789
+		public int Exhaust = 0;
+
+		// Token: 0x040006FE RID: 1790
+		public int Neon = 0;
+
+		// Token: 0x040006FF RID: 1791
+		public int Spoiler = 0;
+
+		// Token: 0x04000700 RID: 1792
+		public int Wheel = 0;
+	}
+
+	// Token: 0x02000166 RID: 358
+	[Serializable]
+	public class OneTimePurchaseItem
+	{
+		// Token: 0x060010FD RID: 4349 RVA: 0x00093D06 File Offset: 0x00092106
+		public OneTimePurchaseItem()
+		{
+		}
+
+		// Token: 0x04000701 RID: 1793
+		public string Name;
+
+		// Token: 0x04000702 RID: 1794
+		public int Cost;
+
+		// Token: 0x04000703 RID: 1795
+		public bool Bought;
+	}
+
+	/// <summary>
+	/// Single account per scene. startAccount publishes it through this static, and other code
+	/// reaches it here.
+	/// </summary>
+	public static Account instance;
+
+	public Account.Publication publicationCodes;
+
+	public Account.VideoState videoState;
+
+	public Account.Settings settings;
+
+	public Account.GameState gameState;
+
+	public AnimationCurve upgradeCurve;
+
+	[NonSerialized]
+	public int speedDifference;
+
+	[NonSerialized]
+	public int torqueDifference;
+
+	[NonSerialized]
+	public int brakeDifference;
+
+	[NonSerialized]
+	public float nitroDifference;
+
+	[NonSerialized]
+	public float healthDifference;
+
+	public int Money;
+
+	public bool Ads;
+
+	public int Experience;
+
+	public int Diamonds;
+
+	public int currentRaceDoekoez;
+
+	public int CurrentDailyReward;
+
+	public int LastLoginDay;
+
+	public int CurrentCar;
+
+	public Material CarBody;
+
+	public TopBar topBar;
+
+	public int PricePerSpeed;
+
+	public int PricePerTorque;
+
+	public int PricePerBrake;
+
+	public float PricePerNitro;
+
+	public float PricePerHealth;
+
+	public Material SpoilerMaterial;
+
+	public Material RimMaterial;
+
+	public List<Account.Gang> Career = new List<Account.Gang>();
+
+	/// <summary>
+	/// These [NonSerialized] ranges are never stored in the scene, so the values set in code always
+	/// apply and the Inspector cannot override them.
+	/// </summary>
+	[NonSerialized]
+	public int startSpeed = 120;
+
+	[NonSerialized]
+	public int endSpeed = 180;
+
+	[NonSerialized]
+	public int startTorque = 3000;
+
+	[NonSerialized]
+	public int endTorque = 6000;
+
+	[NonSerialized]
+	public int startBrake = 2000;
+
+	[NonSerialized]
+	public int endBrake = 4000;
+
+	[NonSerialized]
+	public float nitroStart = 5f;
+
+	[NonSerialized]
+	public float nitroEnd = 15f;
+
+	[NonSerialized]
+	public float StartHealth = 1f;
+
+	[NonSerialized]
+	public float EndHealth = 10f;
+
+	public int PlayerLevel = 1;
+
+	[NonSerialized]
+	public int ExpPerLevel = 50;
+
+	/// <summary>
+	/// 10 is the full tank. GetFuelPrice counts the missing units from 10, and Load uses 10 for a
+	/// new player.
+	/// </summary>
+	public int Fuel = 10;
+
+	public int Level = 1;
+
+	public int LevelRace = 1;
+
+	public int LevelTimed = 1;
+
+	public int LevelMarked = 1;
+
+	public int LevelCareer = 1;
+
+	public int MaxLevel = 25;
+
+	[NonSerialized]
+	public int baseReward = 100;
+
+	[NonSerialized]
+	public int RewardPerLevel = 50;
+
+	public List<Account.UpgradePreset> UpgradePresets = new List<Account.UpgradePreset>();
+
+	public List<Account.Car> Cars = new List<Account.Car>();
+
+	public List<Texture2D> Colors = new List<Texture2D>();
+
+	public List<Account.OneTimePurchaseItem> OneTimePurchases = new List<Account.OneTimePurchaseItem>();
+
+	/// <summary>
+	/// The account must load before the garage systems start, because they read its data and its
+	/// static instance.
+	/// </summary>
+	private void Start()
+	{
+		startAccount();
+		// In a Garage scene all four objects must exist. Otherwise the cast yields null and the
+		// call throws.
+		if (Application.loadedLevelName.Contains("Garage"))
+		{
+			(FindObjectOfType(typeof(TutorialManager)) as TutorialManager).StartTutorialManager();
+			(FindObjectOfType(typeof(Garage)) as Garage).startGarage();
+			(FindObjectOfType(typeof(LevelSelect)) as LevelSelect).startLevelSelect();
+			(FindObjectOfType(typeof(MessageSystem)) as MessageSystem).StartMessageSystem();
+		}
+	}
+
+	public void startAccount()
+	{
+		// Set before Load, so anything reached during loading already sees this instance.
+		instance = this;
+		Load();
+		// The top bar is optional and is refreshed only when the scene has one.
+		topBar = FindObjectOfType(typeof(TopBar)) as TopBar;
+		if (topBar != null)
+		{
+			topBar.UpdateTopBar();
+		}
+	}
+
+	public void Load()
+	{
+		Money = PlayerPrefs.GetInt("Money", 0);
+		Fuel = PlayerPrefs.GetInt("Fuel", 10);
+		Diamonds = PlayerPrefs.GetInt("Diamonds", 0);
+		LevelRace = PlayerPrefs.GetInt("LevelRace", 1);
+		LevelTimed = PlayerPrefs.GetInt("LevelTimed", 1);
+		LevelMarked = PlayerPrefs.GetInt("LevelMarked", 1);
+		LevelCareer = PlayerPrefs.GetInt("LevelCareer", 1);
+		PlayerLevel = PlayerPrefs.GetInt("PlayerLevel", 1);
+		Experience = PlayerPrefs.GetInt("Experience", 0);
+		CurrentDailyReward = PlayerPrefs.GetInt("CurrentDailyReward", 0);
+		// A new player gets one day before today's day of year. On 1 January that default is 0.
+		LastLoginDay = PlayerPrefs.GetInt("LastLoginDay", DateTime.Now.DayOfYear - 1);
+		// This defaults to the last car in the list. With an empty Cars list it is -1.
+		CurrentCar = PlayerPrefs.GetInt("CurrentCar", Cars.Count - 1);
+		Ads = Convert.ToBoolean(PlayerPrefs.GetInt("Ads", 0));
+		settings.useControls = Convert.ToBoolean(PlayerPrefs.GetInt("UseControls", 1));
+		settings.muteMusic = Convert.ToBoolean(PlayerPrefs.GetInt("muteMusic", 0));
+		settings.muteSound = Convert.ToBoolean(PlayerPrefs.GetInt("muteSound", 0));
+		// The editor always starts muted. A later MiniSave or Save then stores these muted flags
+		// as the player's settings.
+		if (Application.isEditor)
+		{
+			settings.muteSound = true;
+			settings.muteMusic = true;
+		}
+		for (int i = 0; i < Cars.Count; i++)
+		{
+			// Unsaved upgrades load as 0, not the field initializers of 1.
+			Cars[i].PowerUpgrade = PlayerPrefs.GetInt(Cars[i].Name + "PowerUpgrade", 0);
+			Cars[i].TorqueUpgrade = PlayerPrefs.GetInt(Cars[i].Name + "TorqueUpgrade", 0);
+			Cars[i].BrakeUpgrade = PlayerPrefs.GetFloat(Cars[i].Name + "BrakeUpgrade", 0f);
+			Cars[i].HealthUpgrade = PlayerPrefs.GetInt(Cars[i].Name + "HealthUpgrade", 0);
+			Cars[i].NitroUpgrade = PlayerPrefs.GetFloat(Cars[i].Name + "NitroUpgrade", 0f);
+			Cars[i].Unlocked = Convert.ToBoolean(PlayerPrefs.GetInt(Cars[i].Name + "Unlocked", 0));
+			Cars[i].SelectedDecal = PlayerPrefs.GetInt(Cars[i].Name + "Decal", 0);
+			Cars[i].boughtTime = PlayerPrefs.GetFloat(Cars[i].Name + "boughtTime", 0f);
+			Cars[i].boughtDay = PlayerPrefs.GetInt(Cars[i].Name + "boughtDay", 0);
+			Cars[i].inImport = Convert.ToBoolean(PlayerPrefs.GetInt(Cars[i].Name + "inImport", 0));
+			// A car with no saved colour gets a new random index on every load until Save stores
+			// one. With no Colors it gets 0.
+			Cars[i].CarColor = PlayerPrefs.GetInt(Cars[i].Name + "CarColor", UnityEngine.Random.Range(0, Colors.Count));
+			Cars[i].customizeValues.Neon = PlayerPrefs.GetInt(Cars[i].Name + "Neon", 0);
+			Cars[i].customizeValues.Spoiler = PlayerPrefs.GetInt(Cars[i].Name + "Spoiler", 0);
+			Cars[i].customizeValues.Wheel = PlayerPrefs.GetInt(Cars[i].Name + "Wheel", 0);
+		}
+		// The state is stored as the enum's integer value. Reordering GameState members changes
+		// what saved values mean.
+		gameState = (Account.GameState)PlayerPrefs.GetInt("GameState", 0);
+	}
+
+	/// <summary>
+	/// Writes only the account-wide values. CurrentCar, per-car data, purchases and GameState are
+	/// written only by Save.
+	/// </summary>
+	public void MiniSave()
+	{
+		PlayerPrefs.SetInt("Money", Money);
+		PlayerPrefs.SetInt("Fuel", Fuel);
+		PlayerPrefs.SetInt("Diamonds", Diamonds);
+		PlayerPrefs.SetInt("LevelRace", LevelRace);
+		PlayerPrefs.SetInt("LevelTimed", LevelTimed);
+		PlayerPrefs.SetInt("LevelMarked", LevelMarked);
+		PlayerPrefs.SetInt("LevelCareer", LevelCareer);
+		PlayerPrefs.SetInt("Experience", Experience);
+		PlayerPrefs.SetInt("PlayerLevel", PlayerLevel);
+		PlayerPrefs.SetInt("Ads", Convert.ToInt32(Ads));
+		PlayerPrefs.SetInt("UseControls", Convert.ToInt32(settings.useControls));
+		PlayerPrefs.SetInt("muteMusic", Convert.ToInt32(settings.muteMusic));
+		PlayerPrefs.SetInt("muteSound", Convert.ToInt32(settings.muteSound));
+		PlayerPrefs.SetInt("CurrentDailyReward", CurrentDailyReward);
+		PlayerPrefs.SetInt("LastLoginDay", LastLoginDay);
+	}
+
+	public void Save()
+	{
+		MiniSave();
+		PlayerPrefs.SetInt("CurrentCar", CurrentCar);
+		for (int i = 0; i < Cars.Count; i++)
+		{
+			PlayerPrefs.SetInt(Cars[i].Name + "PowerUpgrade", Cars[i].PowerUpgrade);
+			PlayerPrefs.SetInt(Cars[i].Name + "TorqueUpgrade", Cars[i].TorqueUpgrade);
+			PlayerPrefs.SetFloat(Cars[i].Name + "BrakeUpgrade", Cars[i].BrakeUpgrade);
+			PlayerPrefs.SetInt(Cars[i].Name + "HealthUpgrade", Cars[i].HealthUpgrade);
+			PlayerPrefs.SetFloat(Cars[i].Name + "NitroUpgrade", Cars[i].NitroUpgrade);
+			PlayerPrefs.SetInt(Cars[i].Name + "Unlocked", Convert.ToInt32(Cars[i].Unlocked));
+			// A selected decal whose "DecalUnlocked" flag for this car and index is 0 is reset to
+			// decal 0 before it is stored. This applies even when the selection is decal 0.
+			if (PlayerPrefs.GetInt(Cars[i].Name + "DecalUnlocked" + Cars[i].SelectedDecal, 0) == 0)
+			{
+				Cars[i].SelectedDecal = 0;
+			}
+			PlayerPrefs.SetInt(Cars[i].Name + "Decal", Cars[i].SelectedDecal);
+			PlayerPrefs.SetFloat(Cars[i].Name + "boughtTime", Cars[i].boughtTime);
+			PlayerPrefs.SetInt(Cars[i].Name + "boughtDay", Cars[i].boughtDay);
+			PlayerPrefs.SetInt(Cars[i].Name + "inImport", Convert.ToInt32(Cars[i].inImport));
+			PlayerPrefs.SetInt(Cars[i].Name + "CarColor", Cars[i].CarColor);
+			PlayerPrefs.SetInt(Cars[i].Name + "Neon", Cars[i].customizeValues.Neon);
+			PlayerPrefs.SetInt(Cars[i].Name + "Spoiler", Cars[i].customizeValues.Spoiler);
+			PlayerPrefs.SetInt(Cars[i].Name + "Wheel", Cars[i].customizeValues.Wheel);
+		}
+		for (int j = 0; j < OneTimePurchases.Count; j++)
+		{
+			// Purchases are keyed by list position, so reordering OneTimePurchases moves each
+			// Bought flag to another item.
+			PlayerPrefs.SetInt("OneTimePurchases" + j.ToString() + "Bought", Convert.ToInt32(OneTimePurchases[j].Bought));
+		}
+		PlayerPrefs.SetInt("GameState", (int)gameState);
+		// TutorialManager.instance must already exist, or every Save throws, including the one on
+		// quit.
+		TutorialManager.instance.Save();
+	}
+
+	public void GiveDoekoez()
+	{
+		// Save runs before the race earnings are cleared, so the stored Money includes them. A
+		// second call adds 0.
+		Money += currentRaceDoekoez;
+		Save();
+		currentRaceDoekoez = 0;
+	}
+
+	public int GetFuelPrice()
+	{
+		// The price is the missing fuel times 50 per level. For example, Fuel 7 at Level 3 gives
+		// (10 - 7) * (3 * 50) = 450. A full tank costs 0.
+		return (10 - Fuel) * (Level * 50);
+	}
+
+	/// <summary>
+	/// Tutorial states leave Level unchanged. Boss and gang races share LevelCareer.
+	/// </summary>
+	public void SetLevel()
+	{
+		if (gameState == Account.GameState.MarkedMan)
+		{
+			Level = LevelMarked;
+		}
+		else if (gameState == Account.GameState.TakedownRace)
+		{
+			Level = LevelTimed;
+		}
+		else if (gameState == Account.GameState.BossRace)
+		{
+			Level = LevelCareer;
+		}
+		else if (gameState == Account.GameState.GangRace)
+		{
+			Level = LevelCareer;
+		}
+	}
+
+	/// <summary>
+	/// Only the working Level and Diamonds change here. The mode counters such as LevelMarked are
+	/// not touched, and MiniSave has no key for Level.
+	/// </summary>
+	public void LevelUp()
+	{
+		Level++;
+		Diamonds++;
+		MiniSave();
+	}
+
+	public void OnApplicationQuit()
+	{
+		Save();
+	}
+
+	/// <summary>
+	/// One diamond per 1000 money, with at least 1 for amounts 0 to 999. For example, 2500 gives 2
+	/// and 400 gives 1.
+	/// </summary>
+	public int ConvertDiamonds(int money)
+	{
+		return money / 1000 == 0 ? 1 : money / 1000;
+	}
+
+	public string ConvertMoney(int money)
+	{
+		// "C" formats with the current culture. The replacements expect "$", "," and ".00", as in
+		// 1234567 → "$1,234,567.00" → "1.234.567". Under other cultures the symbols may differ and
+		// pass through.
+		string result = money.ToString("C");
+		// ".00" must go before commas become dots, or the grouping dots and the decimal part could
+		// no longer be told apart.
+		result = result.Replace(".00", string.Empty);
+		result = result.Replace(",", ".");
+		result = result.Replace("$", string.Empty);
+		return result;
+	}
+
+	public string ConvertScore(int score)
+	{
+		// The formatting matches ConvertMoney. The ".00" is again removed before the comma swap.
+		string result = score.ToString("C");
+		result = result.Replace(".00", string.Empty);
+		result = result.Replace("$", string.Empty);
+		result = result.Replace(",", ".");
+		return result;
+	}
+
+	public void VideoAd()
+	{
+		Debug.Log("VideoAd");
+	}
+}
