@@ -7,4 +7,10 @@ public class BlockObject : MonoBehaviour {
 
 	public Race.Block thisBlock;
 
+	// The race's window of active blocks follows the player's car into each block.
+	void OnTriggerEnter(Collider other) {
+		if (other.gameObject == GameManager.instance.Player)
+			RaceManager.instance.currentRace.SwitchActiveBlock(this);
+	}
+
 }

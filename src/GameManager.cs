@@ -295,7 +295,7 @@ public class GameManager : MonoBehaviour
 		StartCoroutine (takeDown (yawAngle));
 		RaceManager.instance.currentRaceStats.TakeDowns++;
 		// Every race type counts takedowns, but only these two check them against a target.
-		if (RaceManager.instance.currentRace.raceType == RaceManager.RaceType.Standard || RaceManager.instance.currentRace.raceType == RaceManager.RaceType.TutorialCatchTheCriminal) {
+		if (RaceManager.instance.currentRace.raceType == RaceManager.RaceType.TakedownRace || RaceManager.instance.currentRace.raceType == RaceManager.RaceType.TutorialCatchTheCriminal) {
 			RaceManager.instance.CheckTakedowns ();
 		}
 	}

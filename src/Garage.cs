@@ -560,6 +560,11 @@ public class Garage : MonoBehaviour {
 		{
 			Back();
 		}
+		// A new decal chosen on the scroll shows its price, as CustomizeMenu watches the paint scroll.
+		if(customizeMenu.open && currentDecalSelected != DecalScroll.selectedIndex)
+		{
+			ChangeDecal();
+		}
 		if(updateImportTimer)
 		{
 			System.DateTime dt = System.DateTime.Now;
@@ -1502,6 +1507,8 @@ public class Garage : MonoBehaviour {
 
 	public void SetDecals()
 	{
+		DecalScroll.selectedIndex = Account.instance.Cars[Account.instance.CurrentCar].SelectedDecal;
+		currentDecalSelected = DecalScroll.selectedIndex;
 	}
 
 	private void ChangeDecal()

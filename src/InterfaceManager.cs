@@ -570,7 +570,7 @@ public class InterfaceManager : MonoBehaviour{
         Time.timeScale = 1;
         if (RaceManager.instance.RaceWarmup)
             RaceManager.instance.CountDown();
-        if (RaceManager.instance.currentRace.raceType == RaceManager.RaceType.CatchTheCriminal || RaceManager.instance.currentRace.raceType == RaceManager.RaceType.TutorialCatchTheCriminal)
+        if (RaceManager.instance.currentRace.raceType == RaceManager.RaceType.TakedownRace || RaceManager.instance.currentRace.raceType == RaceManager.RaceType.TutorialCatchTheCriminal)
             TimeBar.IsVisible = true;
         
             FuelBar.IsVisible = false;

@@ -488,6 +488,8 @@ public class RaceManager : MonoBehaviour {
                 float prevAngle = -1;
                 Transform targetTransform = currentRace.FinishBlock.transform;
                 GameObject targetFinish = targetTransform.FindChild("BrakeZone").gameObject;
+                currentFinish = targetFinish.GetComponent<BrakeZone>();
+                currentFinish.isFinish = true;
                 float dist = 0;
                 // Tries the four right-angle yaws and keeps the one that puts the BrakeZone child
                 // closest to the previous block, so the finish faces the incoming road.

@@ -9,6 +9,9 @@ public class TutorialText : MonoBehaviour {
 	float speed = 0.03f;
 	public void ShowText()
 	{
+		textlist = TextToShow.Text.ToCharArray();
+		text = string.Empty;
+		StartCoroutine(TextAnimation());
 	}
 	/// <summary>
 	/// Reveals one character per step. Spaces add no wait, periods wait 7 × 0.03 = 0.21 s, and

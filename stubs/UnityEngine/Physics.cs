@@ -88,6 +88,8 @@ namespace UnityEngine
 					colliders.Add(box);
 			}
 
+			// A pair with a collider that is off now starts over when it is back.
+			contacts.RemoveWhere(p => !colliders.Contains(p.Item1) || !colliders.Contains(p.Item2));
 			for (int i = 0; i < colliders.Count; i++)
 				for (int j = i + 1; j < colliders.Count; j++)
 				{

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class MinimapColor : MonoBehaviour
+{
+	public bool partOfRace;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class WaypointManager : MonoBehaviour
+{
+	[System.Serializable]
+	public class Line
+	{
+	}
+}
