@@ -67,7 +67,8 @@ public static partial class Scenes
 			+ "EngineUpgradeAmount EngineUpgradePriceSoft EngineUpgradePriceHard IntakeUpgradeAmount IntakeUpgradePriceSoft IntakeUpgradePriceHard WheelUpgradeAmount WheelUpgradePriceSoft WheelUpgradePriceHard "
 			+ "TurboUpgradeAmount TurboUpgradePriceSoft TurboUpgradePriceHard BodyUpgradeAmount BodyUpgradePriceSoft BodyUpgradePriceHard");
 		Nest(garage, garage.MenuBar, "RaceButton");
-		Nest(garage, garage.CustomizeMenuScreen, "PaintBar DecalScroll buyDecal priceDecal");
+		Nest(garage, garage.CustomizeMenuScreen, "PaintBar DecalScroll buyDecal");
+		Nest(garage, garage.buyDecal, "priceDecal");
 		Nest(garage, garage.PaintBar, "CarPaintScroll");
 		Nest(garage, garage.CarsOwnedMenu, "CarsOwnedBar CarOwnedScroll customizeButton lockedButton");
 		Nest(garage, garage.TabBar, "TabCustomize TabUpgrade TabCarDealer TabCarsOwned TabPlay");
@@ -82,9 +83,12 @@ public static partial class Scenes
 		Nest(garage, garage.EarnMoney, "Facebook Twitter FuelPriceFBScreen");
 		Nest(customize, garage.CustomizeMenuScreen, "WheelArrows ColorArrows SpoilerArrows NeonArrows WheelButton ColorButton SpoilerButton NeonButton installButton");
 		Nest(customize, garage.UpgradeMenu, "EngineButton IntakeButton BrakeButton NitroButton BodyButton");
-		HideFields(garage, "Credits TestLabel GoToShop GoToShopForDiamonds GoToShopForFuel EarnMoney RateScreen EndGameScreen SpecialOffers SpecialPage2Button LoadingScreen FadeScreen buyDecal UpgradeMaxedSprite");
+		HideFields(garage, "Credits TestLabel GoToShop GoToShopForDiamonds GoToShopForFuel EarnMoney RateScreen EndGameScreen SpecialOffers SpecialPage2Button LoadingScreen FadeScreen buyDecal UpgradeMaxedSprite "
+			+ "DailyRewardEarned DailyRewardLost DailyRewardMax ShopMoneyPage2 ShopCoinsPage2");
 		NestLevelSelect(levelSelect);
 		Nest(messages, messages.Message, "Name Timer Completed");
+		// The import message belongs to the menu bar's screen.
+		Nest(messages, garage.MenuBar, "Message");
 	}
 
 	static void NestLevelSelect(LevelSelect levelSelect)
@@ -97,6 +101,10 @@ public static partial class Scenes
 		Nest(levelSelect, levelSelect.OneTimePurchaseScreen, "OneTimePurchaseItems");
 		foreach (dfSprite talk in levelSelect.BossSmackTalk)
 			talk.IsVisible = false;
+		// A portrait shows once its mode is chosen.
+		foreach (dfSprite portrait in levelSelect.GangPortraits)
+			portrait.IsVisible = false;
+		levelSelect.PolicePortrait.IsVisible = false;
 	}
 
 	/// <summary>

@@ -70,7 +70,7 @@ public static partial class Scenes
 		Nest(hud, hud.ShopBuyMoney, "ShopMoneyPage1 ShopMoneyPage2");
 		Nest(hud, hud.ShopBuyCoins, "ShopCoinsPage1 ShopCoinsPage2");
 		Nest(hud, hud.ShopRefillGas, "FuelPrice");
-		HideFields(hud, "RaceCompleted StopToStartRace NotEnoughFuel worldMapInterface iconPlayer raceDescription RaceEnded CountDown WrongWay TakeDownText DestroyedText QuitGameConfirmScreen QuitConfirmScreen ShopBuyCoins ShopBuyMoney ShopRefillGas Fade LicenseUpgradeWindow");
+		HideFields(hud, "RaceCompleted StopToStartRace NotEnoughFuel worldMapInterface iconPlayer raceDescription RaceEnded CountDown WrongWay TakeDownText DestroyedText QuitGameConfirmScreen QuitConfirmScreen ShopBuyCoins ShopBuyMoney ShopRefillGas ShopMoneyPage2 ShopCoinsPage2 Fade LicenseUpgradeWindow");
 		foreach (dfSprite s in hud.GangPortraits)
 			s.IsVisible = false;
 		foreach (dfSprite s in hud.BossSmackTalk)

@@ -164,7 +164,7 @@ public class InterfaceManager : MonoBehaviour{
 
         if (Account.instance.settings.useControls) {
             //Steering
-            CarController.steerInput = RightInput + -LeftInput * .5f;
+            CarController.steerInput = (RightInput + -LeftInput) * .5f;
         } else {
             //Steering
             Vector3 tiltControl = Vector3.zero;

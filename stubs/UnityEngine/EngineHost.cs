@@ -116,8 +116,10 @@ namespace UnityEngine
 
 		internal static void Quit()
 		{
+			// A scene loaded but not yet started has nothing of its own to save.
 			foreach (MonoBehaviour mb in Behaviours())
-				Messages.Send(mb, "OnApplicationQuit");
+				if (mb.started)
+					Messages.Send(mb, "OnApplicationQuit");
 			quitting = true;
 		}
 
