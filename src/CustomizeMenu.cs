@@ -117,7 +117,7 @@ public class CustomizeMenu : MonoBehaviour{
 		// Get the current car
 		var car = Account.instance.Cars [Account.instance.CurrentCar];
 		// Check which color is equipped, and set the starting menu color to that
-		currentPaintSelected = car.customizeValues.CarColor;
+		currentPaintSelected = car.CarColor;
 		// Seeds the scroll with the equipped color so both sides match and Update does not repaint
 		// until the player scrolls.
 		Garage.instance.CarPaintScroll.selectedIndex = currentPaintSelected;
