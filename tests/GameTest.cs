@@ -16,6 +16,12 @@ public abstract class GameTest : IDisposable
 	protected readonly List<string> log = new List<string>();
 	readonly string prefsFile = Path.GetTempFileName();
 
+	// The banner request reaches the stand-in ad server, as in the host.
+	static GameTest()
+	{
+		Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + HouseAdServer.Start(0));
+	}
+
 	protected GameTest()
 	{
 		CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");

@@ -1,0 +1,34 @@
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+public class HouseAdTests : GameTest
+{
+	[Fact]
+	public void TheBannerFadesInAndItsClickOpensTheLink()
+	{
+		Veteran();
+		Load("Garage");
+		HouseAdDaikon ad = Find<HouseAdDaikon>();
+		dfWebSprite banner = ad.GetComponent<dfWebSprite>();
+		// Before the answer is in, a click does nothing.
+		Tap("HouseAdDaikon.Click");
+		for (int i = 0; i < 500 && (banner.Texture == null || banner.Opacity < 1); i++)
+		{
+			Thread.Sleep(10);
+			EngineHost.Frame();
+		}
+		Assert.Equal(300, banner.Texture.width);
+		Assert.Equal(250, banner.Texture.height);
+		Assert.Equal(1f, banner.Opacity);
+		Assert.DoesNotContain(log, l => l.StartsWith("OpenURL"));
+
+		Tap("HouseAdDaikon.Click");
+		for (int i = 0; i < 500 && !log.Contains("OpenURL: https://ads.example/landing?id=house-1"); i++)
+		{
+			Thread.Sleep(10);
+			EngineHost.Frame();
+		}
+		Assert.Contains("OpenURL: https://ads.example/landing?id=house-1", log);
+	}
+}
