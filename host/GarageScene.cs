@@ -154,11 +154,11 @@ public static partial class Scenes
 			car.Wheels.Add(Part(model.transform, "Wheel " + (i + 1), new Vector3(xs[i], 0.3f, zs[i]), 3));
 		car.Spoilers.Add(Part(model.transform, "Spoiler", new Vector3(0, 1.2f, -2), 2));
 		car.Neon.Add(Part(model.transform, "Neon", new Vector3(0, 0, 0), 2));
-		car.Engine.Add(Part(model.transform, "Engine", new Vector3(0, 0.8f, 0.5f), 1));
-		car.Intake.Add(Part(model.transform, "Intake", new Vector3(0, 1, 0.5f), 1));
-		car.Brake.Add(Part(model.transform, "Brake", new Vector3(-1, 0.3f, -1.5f), 1));
-		car.Nitro.Add(Part(model.transform, "Nitro", new Vector3(0, 0.5f, -2), 1));
-		car.Body.Add(Part(model.transform, "Body", new Vector3(0, 1, 0), 1));
+		car.Engine.Add(Part(model.transform, "Engine", new Vector3(0, 0.8f, 0.5f), 2));
+		car.Intake.Add(Part(model.transform, "Intake", new Vector3(0, 1, 0.5f), 2));
+		car.Brake.Add(Part(model.transform, "Brake", new Vector3(-1, 0.3f, -1.5f), 2));
+		car.Nitro.Add(Part(model.transform, "Nitro", new Vector3(0, 0.5f, -2), 2));
+		car.Body.Add(Part(model.transform, "Body", new Vector3(0, 1, 0), 2));
 		model.SetActive(false);
 		return model;
 	}
