@@ -85,7 +85,7 @@ public static class SceneKit
 				foreach (Component c in go.GetComponentsInChildren<Component>(true))
 					if (filled.Add(c))
 					{
-						Fill(c, c, go);
+						Fill(c, go);
 						more = true;
 					}
 		}
@@ -98,7 +98,7 @@ public static class SceneKit
 			&& t != typeof(RCCCarControllerV2) && t != typeof(RRCCSmartAI) && t != typeof(SmoothLookAt);
 	}
 
-	static void Fill(object target, Component owner, GameObject go)
+	static void Fill(object target, GameObject go)
 	{
 		for (Type t = target.GetType(); t != null && IsSceneScript(t); t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
@@ -118,10 +118,10 @@ public static class SceneKit
 				{
 					foreach (object item in (IList)value)
 						if (item != null && !(item is UnityEngine.Object) && item.GetType().IsSerializable && item.GetType().Namespace == null)
-							Fill(item, owner, go);
+							Fill(item, go);
 				}
 				else if (f.FieldType.IsClass && f.FieldType.IsSerializable && f.FieldType != typeof(string))
-					Fill(value, owner, go);
+					Fill(value, go);
 			}
 	}
 
@@ -139,13 +139,8 @@ public static class SceneKit
 			return Texture(name);
 		if (type == typeof(dfFollowObject))
 			return Add<dfSprite>(name, owner.transform).gameObject.AddComponent(type);
-		// A tween sits on a control of its own, hidden as the scene keeps it.
 		if (type == typeof(dfTweenFloat) || type == typeof(dfTweenVector2))
-		{
-			dfSprite control = Add<dfSprite>(name, owner.transform);
-			control.IsVisible = false;
-			return control.gameObject.AddComponent(type);
-		}
+			return Tween(type, name, owner.transform);
 		if (typeof(dfControl).IsAssignableFrom(type))
 			return Obj(name, owner.transform).AddComponent(type);
 		if (typeof(Component).IsAssignableFrom(type))
@@ -174,6 +169,16 @@ public static class SceneKit
 				if (c.GetType() == type && go.activeInHierarchy)
 					return c;
 		return null;
+	}
+
+	/// <summary>
+	/// A tween sits on a control of its own, hidden as the scene keeps it.
+	/// </summary>
+	public static Component Tween(Type type, string name, Transform parent)
+	{
+		dfSprite control = Add<dfSprite>(name, parent);
+		control.IsVisible = false;
+		return control.gameObject.AddComponent(type);
 	}
 
 	/// <summary>

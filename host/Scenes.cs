@@ -160,9 +160,7 @@ public static partial class Scenes
 
 	static T Tween<T>(string name, Transform parent) where T : Component
 	{
-		dfSprite control = SceneKit.Control<dfSprite>(name, parent);
-		control.IsVisible = false;
-		return control.gameObject.AddComponent<T>();
+		return (T)SceneKit.Tween(typeof(T), name, parent);
 	}
 
 	/// <summary>
