@@ -14,7 +14,6 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string method;
 			public float due;
-			public int frame;
 		}
 
 		internal static List<GameObject> objects = new List<GameObject>();
@@ -175,7 +174,7 @@ namespace UnityEngine
 					Messages.Send(mb, "Update");
 
 			foreach (PendingInvoke invoke in invokes.ToArray())
-				if (invoke.due <= Time.time && (invoke.frame < Time.frameCount || invoke.due < Time.time))
+				if (invoke.due <= Time.time)
 				{
 					invokes.Remove(invoke);
 					if (invoke.owner != null && invoke.owner.gameObject.activeInHierarchy)

@@ -267,7 +267,7 @@ namespace UnityEngine
 
 		public void Invoke(string methodName, float time)
 		{
-			EngineHost.invokes.Add(new EngineHost.PendingInvoke { owner = this, method = methodName, due = Time.time + time, frame = Time.frameCount });
+			EngineHost.invokes.Add(new EngineHost.PendingInvoke { owner = this, method = methodName, due = Time.time + time });
 		}
 
 		internal override void DestroyComponent()
