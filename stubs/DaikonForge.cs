@@ -144,7 +144,8 @@ public class dfFontBase : MonoBehaviour
 
 public delegate void TweenNotification(object sender);
 
-// Plays from StartValue to EndValue over Length seconds of frame time, then raises TweenCompleted.
+// Plays over Length seconds of frame time, then raises TweenCompleted. Nothing reads the value in
+// between, so none is animated.
 public abstract class dfTweenComponent<T> : MonoBehaviour
 {
 	public T StartValue;
@@ -155,22 +156,10 @@ public abstract class dfTweenComponent<T> : MonoBehaviour
 
 	private bool isPlaying;
 	private float elapsed;
-	private T currentValue;
-
-	public bool IsPlaying
-	{
-		get { return isPlaying; }
-	}
-
-	public T CurrentValue
-	{
-		get { return currentValue; }
-	}
 
 	public void Play()
 	{
 		elapsed = 0f;
-		currentValue = StartValue;
 		isPlaying = true;
 	}
 
@@ -181,34 +170,21 @@ public abstract class dfTweenComponent<T> : MonoBehaviour
 			return;
 
 		elapsed += Time.deltaTime;
-		float t = Length > 0f ? Mathf.Clamp(elapsed / Length, 0f, 1f) : 1f;
-		currentValue = Lerp(StartValue, EndValue, t);
-
-		if (t >= 1f)
+		if (elapsed >= Length)
 		{
 			isPlaying = false;
 			if (TweenCompleted != null)
 				TweenCompleted(this);
 		}
 	}
-
-	protected abstract T Lerp(T from, T to, float t);
 }
 
 public class dfTweenFloat : dfTweenComponent<float>
 {
-	protected override float Lerp(float from, float to, float t)
-	{
-		return from + (to - from) * t;
-	}
 }
 
 public class dfTweenVector2 : dfTweenComponent<Vector2>
 {
-	protected override Vector2 Lerp(Vector2 from, Vector2 to, float t)
-	{
-		return new Vector2(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t);
-	}
 }
 
 public class dfControlEventArgs

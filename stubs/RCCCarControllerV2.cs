@@ -12,8 +12,6 @@ public class RCCCarControllerV2 : MonoBehaviour
 
 	public bool changingGear;
 	public bool mobileHandbrake;
-	// True while the inputs come from the mobile controls, false while they come from the keyboard.
-	public bool mobileController;
 
 	private Rigidbody rigid;
 
@@ -32,8 +30,6 @@ public class RCCCarControllerV2 : MonoBehaviour
 
 	public void KeyboardControlling()
 	{
-		mobileController = false;
-
 		motorInput = 0f;
 		if (Input.GetKey(KeyCode.UpArrow))
 			motorInput += 1f;
@@ -50,7 +46,6 @@ public class RCCCarControllerV2 : MonoBehaviour
 	// InterfaceManager has already set motorInput and steerInput; FixedUpdate applies them.
 	public void MobileSteeringInputs()
 	{
-		mobileController = true;
 	}
 
 	void FixedUpdate()
