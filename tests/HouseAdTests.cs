@@ -30,5 +30,16 @@ public class HouseAdTests : GameTest
 			EngineHost.Frame();
 		}
 		Assert.Contains("OpenURL: https://ads.example/landing?id=house-1", log);
+
+		// A link that is not an absolute http or https address is not opened.
+		HouseAdServer.links["house-1"] = "javascript:alert(1)";
+		Tap("HouseAdDaikon.Click");
+		for (int i = 0; i < 50; i++)
+		{
+			Thread.Sleep(10);
+			EngineHost.Frame();
+		}
+		HouseAdServer.links.Clear();
+		Assert.Single(log, l => l.StartsWith("OpenURL"));
 	}
 }

@@ -1,6 +1,7 @@
 // Stand-in for the house-ad server: answers the banner request, serves the banner image and the click link.
 using System;
 using System.Buffers.Binary;
+using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
@@ -11,6 +12,9 @@ using System.Threading;
 public static class HouseAdServer
 {
 	private static readonly byte[] banner = MakePng(300, 250);
+
+	// The link a house-ad id's click gives, where it is not the landing page.
+	public static readonly ConcurrentDictionary<string, string> links = new ConcurrentDictionary<string, string>();
 
 	public static void Main(string[] args)
 	{
@@ -55,7 +59,12 @@ public static class HouseAdServer
 				else if (path == "/banner.png")
 					Reply(stream, "200 OK", "image/png", banner);
 				else if (path == "/click" && Query(uri, "givelink") == "1")
-					Reply(stream, "200 OK", "text/plain", "https://ads.example/landing?id=" + Uri.EscapeDataString(Query(uri, "id")));
+				{
+					string link;
+					if (!links.TryGetValue(Query(uri, "id"), out link))
+						link = "https://ads.example/landing?id=" + Uri.EscapeDataString(Query(uri, "id"));
+					Reply(stream, "200 OK", "text/plain", link);
+				}
 				else
 					Reply(stream, "404 Not Found", "text/plain", "not found");
 			}
