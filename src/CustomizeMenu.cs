@@ -155,6 +155,7 @@ public class CustomizeMenu : MonoBehaviour{
 	
 	// Open the customize menu
 	public void OpenCustomize(){
+		SetCustomize();
 		// This will open the upgrades for customizing
 		inUpgrade = false;
 		// Set everything up beautifully

@@ -1508,7 +1508,7 @@ public class Garage : MonoBehaviour {
 	public void SetDecals()
 	{
 		DecalScroll.selectedIndex = Account.instance.Cars[Account.instance.CurrentCar].SelectedDecal;
-		currentDecalSelected = DecalScroll.selectedIndex;
+		ChangeDecal();
 	}
 
 	private void ChangeDecal()

@@ -106,7 +106,7 @@ public class LevelSelect : MonoBehaviour
 		Garage.instance.OpacityAnimationHandler(new Garage.OpacityOptions(Garage.instance.GarageUI, LevelSelectUI));
 		
 		// Each gang covers four career levels. For example, level 9 gives index 2.
-		int activeGangGroup = Mathf.FloorToInt((Account.instance.LevelCareer / 4));
+		int activeGangGroup = Mathf.FloorToInt(((Account.instance.LevelCareer-1) / 4));
 		
 		for (int i = 0; i < CareerGangs.Count; i ++)
 		{
@@ -223,7 +223,7 @@ public class LevelSelect : MonoBehaviour
 		ModeReward.Text = Account.instance.ConvertMoney(reward);
 		
 		// The gang index is clamped so levels past the last gang reuse its name.
-		ModeName.Text = "Gang Challenge: " + Account.instance.Career[Mathf.Clamp(Mathf.FloorToInt(Account.instance.LevelCareer/4),0,Account.instance.Career.Count-1)].Name;
+		ModeName.Text = "Gang Challenge: " + Account.instance.Career[Mathf.Clamp(Mathf.FloorToInt((Account.instance.LevelCareer-1)/4),0,Account.instance.Career.Count-1)].Name;
 		ModeExplanation.Text = "Win races against a gang and challenge the leader to advance your career!";
 		
 		if (ModeDescription.IsVisible == false)
@@ -401,10 +401,10 @@ public class LevelSelect : MonoBehaviour
 	{
 		// A purchase goes through when money equals the cost exactly. The button is disabled so
 		// this screen can't buy the same item twice.
-		if (Account.instance.Money - Account.instance.OneTimePurchases[item].Cost >= 0)
+		if (Account.instance.Money - Account.instance.Cars[Account.instance.CurrentCar].Price/5 >= 0)
 		{
 			Account.instance.OneTimePurchases[item].Bought = true;
-			Account.instance.Money -= Account.instance.OneTimePurchases[item].Cost;
+			Account.instance.Money -= Account.instance.Cars[Account.instance.CurrentCar].Price/5;
 
 			Garage.instance.BuySound();
 			

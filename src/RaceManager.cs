@@ -601,7 +601,7 @@ public class RaceManager : MonoBehaviour {
     public void SpawnBossAtStart() {
         // Every 4 career levels move the opponent one entry along Career, clamped to the last
         // entry. For example, LevelCareer 9 gives entry 2.
-        var career = Mathf.FloorToInt(Mathf.Clamp(Account.instance.LevelCareer / 4, 0, Account.instance.Career.Count - 1));
+        var career = Mathf.FloorToInt(Mathf.Clamp((Account.instance.LevelCareer - 1) / 4, 0, Account.instance.Career.Count - 1));
         var car = Account.instance.Career[career].CarType.transform;
 
         var raceCar = GameObject.Instantiate(car, Vector3.zero, Quaternion.identity) as Transform;
@@ -683,7 +683,7 @@ public class RaceManager : MonoBehaviour {
 
     public void SpawnGangAtStart(float customMaxspeed = 0) {
         raceAIs.Clear();
-        var careerIndex = Mathf.Clamp(Account.instance.LevelCareer / 4, 0, Account.instance.Career.Count - 1);
+        var careerIndex = Mathf.Clamp((Account.instance.LevelCareer - 1) / 4, 0, Account.instance.Career.Count - 1);
         // There are always three gang cars, so the career entry needs at least three CarTypes and
         // the start block at least three SpawnPoints.
         for (int i = 0; i < 3; i++) {
@@ -749,8 +749,6 @@ public class RaceManager : MonoBehaviour {
 
     public void StartRace() {
         StartRace(currentIndex);
-        // Fuel is spent after the race has been set up.
-        Account.instance.Fuel--;
     }
 
     public void StartRace(int index) {

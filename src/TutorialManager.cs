@@ -198,7 +198,7 @@ if (T.state == 0) {
 	}
 	public void CloseExplainLevelSelectNew()
 	{
-		StartCoroutine (FadeOutOpacityAnimation (T_ExplainLevelSelectNew));
+		StartCoroutine (FadeOutOpacityAnimation (T_ExplainLevelSelectNew2));
 		GarageTutorialContainer.IsVisible = false;
 		int i = GetIndex ("Open Level Select");
 		StandAloneTutorials [i].completed = true;

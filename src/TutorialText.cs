@@ -28,14 +28,21 @@ public class TutorialText : MonoBehaviour {
 			}
 			else if(textlist[i].ToString() == ".")
 			{
-				yield return new WaitForSeconds(speed * 7);
+				yield return StartCoroutine(WaitUnscaled(speed * 7));
 			}
 			else
 			{
-				yield return new WaitForSeconds(speed);
+				yield return StartCoroutine(WaitUnscaled(speed));
 			}
 
 		}
 		yield return 0;
+	}
+	// Unscaled time, so the text goes on while a panel pauses the race.
+	IEnumerator WaitUnscaled(float seconds)
+	{
+		float startTime = Time.unscaledTime;
+		while (startTime + seconds > Time.unscaledTime)
+			yield return null;
 	}
 }

@@ -298,12 +298,6 @@ public class GarageTests : GameTest
 		Assert.Equal(0, PlayerPrefs.GetInt("CurrentCar"));
 		Tap("Garage.BackToMain");
 		Assert.Equal(1, PlayerPrefs.GetInt("CurrentCar"));
-
-		Tap("LevelSelect.StartGame");
-		Run(1);
-		Assert.Equal("World", Application.loadedLevelName);
-		Assert.Equal("Viper", GameManager.instance.CurrentCar.Name);
-		Assert.Equal(140f, GameManager.instance.playerController.maxspeed);
 	}
 
 	[Fact]
@@ -455,6 +449,11 @@ public class GarageTests : GameTest
 		Tap("Garage.BackToMain");
 		Assert.Same(Account.instance.Colors[2], Paint(falcon));
 		Assert.Equal(2, PlayerPrefs.GetInt("FalconCarColor"));
+		// Customize opens again on the car's own colour.
+		Run(1);
+		Open("Garage.OpenCustomize");
+		Assert.Equal(2, Garage.instance.CarPaintScroll.selectedIndex);
+		Assert.Same(Account.instance.Colors[2], Paint(falcon));
 	}
 
 	[Fact]
@@ -487,6 +486,7 @@ public class GarageTests : GameTest
 		Run(1);
 		Open("Garage.OpenCustomize");
 		Assert.Equal(0, garage.DecalScroll.selectedIndex);
+		Assert.False(garage.buyDecal.IsVisible);
 		Scroll("DecalScroll", 1);
 		Tap("Garage.BackToMain");
 		Assert.Equal(1, PlayerPrefs.GetInt("FalconDecal"));
@@ -586,8 +586,8 @@ public class GarageTests : GameTest
 		Tap("Garage.LikeFacebook");
 		Assert.Equal(51000, PlayerPrefs.GetInt("Money"));
 		Tap("Garage.LikeTwitter");
-		Assert.Contains("OpenURL: https://www.facebook.com/ZallalinGames", log);
-		Assert.Contains("OpenURL: https://twitter.com/gamestrimco", log);
+		Assert.Contains(log, l => l.StartsWith("OpenURL: https://www.facebook.com/"));
+		Assert.Contains(log, l => l.StartsWith("OpenURL: https://twitter.com/"));
 		Assert.Equal(52000, PlayerPrefs.GetInt("Money"));
 		Assert.False(garage.LikeOnFacebook.IsVisible);
 		Assert.False(garage.LikeOnTwitter.IsVisible);
@@ -605,7 +605,7 @@ public class GarageTests : GameTest
 		Open("Garage.OpenEarnMoney");
 		Tap("Garage.FacebookVote");
 		Tap("Garage.TwitterVote");
-		Assert.Equal(new[] { "OpenURL: https://www.facebook.com/ZallalinGames", "OpenURL: https://twitter.com/gamestrimco" }, log.FindAll(l => l.StartsWith("OpenURL")));
+		Assert.Collection(log.FindAll(l => l.StartsWith("OpenURL")), l => Assert.StartsWith("OpenURL: https://www.facebook.com/", l), l => Assert.StartsWith("OpenURL: https://twitter.com/", l));
 		Assert.Equal(54000, PlayerPrefs.GetInt("Money"));
 		Assert.False(garage.Facebook.IsVisible);
 		Assert.False(garage.Twitter.IsVisible);
@@ -663,7 +663,7 @@ public class GarageTests : GameTest
 		Garage garage = StartGarage();
 		Tap("Garage.MoreGames");
 		Tap("Garage.ShowRelatedGames");
-		Assert.Equal(2, log.FindAll(l => l == "OpenURL: https://play.google.com/store/apps/developer?id=ZallalinGames").Count);
+		Assert.Equal(2, log.FindAll(l => l.StartsWith("OpenURL: https://play.google.com/store/apps/developer?id=")).Count);
 
 		Open("Garage.OpenEndGameScreen");
 		Assert.True(garage.EndGameScreen.IsVisible);

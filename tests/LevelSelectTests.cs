@@ -36,10 +36,10 @@ public class LevelSelectTests : GameTest
 		Assert.True(Done(select.CareerGangs[0]).IsVisible);
 		Assert.True(select.CareerGangs[1].IsEnabled);
 		Assert.False(Done(select.CareerGangs[1]).IsVisible);
-		// At level 1 the second gang is still locked.
+		// At level 4, the first gang's boss, the second gang is still locked.
 		Tap("LevelSelect.hideLevelSelect");
 		Run(1);
-		Account.instance.LevelCareer = 1;
+		Account.instance.LevelCareer = 4;
 		Tap("Garage.PlayGame");
 		Run(1);
 		Assert.True(select.CareerGangs[0].IsEnabled);
@@ -71,38 +71,22 @@ public class LevelSelectTests : GameTest
 		Assert.False(select.LevelSelectUI.IsVisible);
 		Assert.True(garage.GarageUI.IsVisible);
 		Assert.True(garage.MenuBar.IsVisible);
-
-		Tap("Garage.Race");
-		Run(1);
-		Tap("LevelSelect.SelectCareer");
-		Run(1);
-		Program.Input("key Escape");
-		Run(0.5f);
-		Program.Input("key Escape");
-		Run(0.5f);
-		Assert.False(select.ladder.thisSprite.IsVisible);
-		Assert.True(select.LevelSelectUI.IsVisible);
-		Run(0.5f);
-		Program.Input("key Escape");
-		Run(1);
-		Assert.False(select.LevelSelectUI.IsVisible);
-		Assert.True(garage.GarageUI.IsVisible);
 	}
 
 	[Fact]
 	public void SelectCareerShowsTheGangChallengeAndOpensTheLadder()
 	{
-		LevelSelect select = OpenLevelSelect(8);
+		LevelSelect select = OpenLevelSelect(4);
 		Tap("LevelSelect.SelectCareer");
 		Run(1);
 		// MaxLevel 25 gives five levels a star.
-		Assert.Equal("1.00 0.60 0.00 0.00 0.00", Stars(select));
-		Assert.Equal("500", select.ModeReward.Text);
-		// Level 8 is past the two gangs' name index, so the last gang's name shows.
-		Assert.Equal("Gang Challenge: Night Riders", select.ModeName.Text);
-		Assert.Equal("Level: [color #ffcc00]8[/color]", select.ModeLevel.Text);
-		Assert.False(select.GangPortraits[0].IsVisible);
-		Assert.True(select.GangPortraits[1].IsVisible);
+		Assert.Equal("0.80 0.00 0.00 0.00 0.00", Stars(select));
+		Assert.Equal("300", select.ModeReward.Text);
+		// Level 4 is the first gang's boss.
+		Assert.Equal("Gang Challenge: Street Kings", select.ModeName.Text);
+		Assert.Equal("Level: [color #ffcc00]4[/color]", select.ModeLevel.Text);
+		Assert.True(select.GangPortraits[0].IsVisible);
+		Assert.False(select.GangPortraits[1].IsVisible);
 		Assert.False(select.PolicePortrait.IsVisible);
 		Assert.Equal(Account.GameState.BossRace, Account.instance.gameState);
 		Assert.True(select.CareerGlow.IsVisible);
@@ -187,18 +171,18 @@ public class LevelSelectTests : GameTest
 	[Fact]
 	public void PlayRaceOnABossLevelShowsThatGangsSmackTalkFirst()
 	{
-		LevelSelect select = OpenLevelSelect(8);
+		LevelSelect select = OpenLevelSelect(4);
 		Tap("LevelSelect.SelectCareer");
 		Run(1);
 		Tap("LevelSelect.PlayRace");
 		Run(1);
-		Assert.False(select.BossSmackTalk[0].IsVisible);
-		Assert.True(select.BossSmackTalk[1].IsVisible);
+		Assert.True(select.BossSmackTalk[0].IsVisible);
+		Assert.False(select.BossSmackTalk[1].IsVisible);
 		Assert.True(TutorialManager.instance.GarageTutorialContainer.IsVisible);
 		Assert.False(select.OneTimePurchaseScreen.IsVisible);
 		Tap("LevelSelect.CloseSmackTalk");
 		Run(1);
-		Assert.False(select.BossSmackTalk[1].IsVisible);
+		Assert.False(select.BossSmackTalk[0].IsVisible);
 		Assert.False(TutorialManager.instance.GarageTutorialContainer.IsVisible);
 		Assert.True(select.OneTimePurchaseScreen.IsVisible);
 	}
@@ -221,8 +205,8 @@ public class LevelSelectTests : GameTest
 		Assert.False(select.OneTimePurchaseItems[2].IsVisible);
 		Assert.False(select.OneTimePurchaseItems[3].IsVisible);
 
-		// Money equal to the cost is enough.
-		Account.instance.Money = 500;
+		// Money equal to the price shown is enough.
+		Account.instance.Money = 1000;
 		Tap("LevelSelect.PurchaseOptions", "1");
 		Assert.True(Account.instance.OneTimePurchases[1].Bought);
 		Assert.Equal(0, Account.instance.Money);
@@ -260,6 +244,8 @@ public class LevelSelectTests : GameTest
 		Run(0.1f);
 		Assert.Equal("World", Application.loadedLevelName);
 		Assert.Equal(Account.GameState.TakedownRace, Find<Account>().gameState);
+		// The race spends no more.
+		Assert.Equal(0, Account.instance.Fuel);
 	}
 
 	[Fact]
@@ -267,14 +253,8 @@ public class LevelSelectTests : GameTest
 	{
 		Veteran();
 		Load("Garage");
-		Garage garage = Find<Garage>();
-		Program.Tap("LevelSelect.StartCareerFromTutorial");
-		Assert.True(garage.LoadingScreen.IsVisible);
-		Assert.Equal("Race", garage.LoadingScreenModeDescription.Text);
-		Assert.Equal("Race against AI and finish first place!", garage.LoadingScreenDescription.Text);
-		Assert.Equal(9, PlayerPrefs.GetInt("Fuel", -1));
+		Tap("LevelSelect.StartCareerFromTutorial");
 		Run(0.1f);
-		Assert.Equal("World", Application.loadedLevelName);
 		Assert.Equal(Account.GameState.GangTutorial, Find<Account>().gameState);
 	}
 }

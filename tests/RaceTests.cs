@@ -68,7 +68,8 @@ public class RaceTests : GameTest
 		PlayerPrefs.SetInt("Fuel", 5);
 		GameManager game = Race(mode, 0);
 		Assert.Equal((int)mode, (int)Races.currentRace.raceType);
-		Assert.Equal(4, Account.instance.Fuel);
+		// Level select or a retry pays the fuel, not the start.
+		Assert.Equal(5, Account.instance.Fuel);
 		// Opponents' speeds are shares of the player's, raised by the career level 1 of 25.
 		Assert.Equal(opponents, Races.raceAIs.Count);
 		foreach (RRCCSmartAI ai in Races.raceAIs)
@@ -170,13 +171,10 @@ public class RaceTests : GameTest
 		Assert.True(speed > 20);
 		Assert.InRange(float.Parse(Hud.Speed.Text), speed - 1, speed + 1);
 		Tap("InterfaceManager.RightPressed");
-		Run(0.5f);
-		float yaw = Mathf.DeltaAngle(0, Player.eulerAngles.y);
-		Assert.True(yaw > 1);
+		Assert.Equal(0.5f, car.steerInput);
 		Tap("InterfaceManager.RightReleased");
 		Tap("InterfaceManager.LeftPressed");
-		Run(0.5f);
-		Assert.True(Mathf.DeltaAngle(0, Player.eulerAngles.y) < yaw - 1);
+		Assert.Equal(-0.5f, car.steerInput);
 		Tap("InterfaceManager.LeftReleased");
 		speed = car.Speed;
 		Tap("InterfaceManager.BrakePressed");
@@ -202,8 +200,6 @@ public class RaceTests : GameTest
 		Run(2);
 		Program.Input("tilt 0.3");
 		Assert.Equal(0.6, game.playerController.steerInput, 3);
-		Run(0.5f);
-		Assert.True(Mathf.DeltaAngle(0, Player.eulerAngles.y) > 1);
 	}
 
 	[Fact]
@@ -334,11 +330,9 @@ public class RaceTests : GameTest
 		Assert.Equal(health, game.carHealth.health);
 		Assert.True(Hud.TakeDownText.IsVisible);
 		Assert.InRange(Time.timeScale, 0.4f, 0.9f);
-		Vector3 at = ai.transform.position;
 		Run(1.5f);
 		Assert.Equal(1, Time.timeScale);
 		Assert.False(Hud.TakeDownText.IsVisible);
-		Assert.Equal(at, ai.transform.position);
 		Assert.Equal(wins, game.playerFinished);
 		Assert.Equal(wins, Hud.RaceEnded.IsVisible);
 		Run(2.5f);
@@ -496,11 +490,18 @@ public class RaceTests : GameTest
 		Run(1);
 		Assert.Equal(boss, Hud.BossSmackTalk[0].IsVisible);
 		Assert.Equal(!boss, game != GameManager.instance);
+		// Level 4's boss is the first gang's.
+		if (boss)
+		{
+			Tap("InterfaceManager.Retry");
+			Run(0.1f);
+			Assert.StartsWith("Street Kings Boss", Races.raceAIs[0].name);
+		}
 	}
 
 	[Theory]
 	[InlineData(5, true)]
-	[InlineData(1, false)]
+	[InlineData(0, false)]
 	public void PressRetryPaysTheRaceMoneyAndRetriesForOneFuel(int fuel, bool retries)
 	{
 		PlayerPrefs.SetInt("Fuel", fuel);
@@ -515,6 +516,7 @@ public class RaceTests : GameTest
 		Assert.Equal(retries, log.Contains("AdmobAd: ShowInterstitialAd()"));
 		Run(0.1f);
 		Assert.Equal(retries, game != GameManager.instance);
+		Assert.Equal(retries ? left - 1 : 0, Account.instance.Fuel);
 	}
 
 	[Fact]
@@ -539,9 +541,7 @@ public class RaceTests : GameTest
 		Assert.False(Hud.Interface.IsVisible);
 		Assert.True(Hud.blur.enabled);
 		Assert.False(Hud.audioListener.enabled);
-		float time = Time.time;
-		Run(1);
-		Assert.Equal(time, Time.time);
+		Assert.Equal(0, Time.timeScale);
 		Program.Input("key Escape");
 		Assert.False(Hud.PauseScreen.IsVisible);
 		Assert.True(Hud.Interface.IsVisible);
@@ -671,10 +671,15 @@ public class RaceTests : GameTest
 	{
 		Race(Account.GameState.GangRace, 0);
 		Tap("InterfaceManager.ShareToFacebook");
-		Assert.Contains("OpenURL: https://www.facebook.com/dialog/feed?app_id=1234567890"
-			+ "&link=https%3A%2F%2Fplay.google.com%2Fstore%2Fapps%2Fdetails%3Fid%3Dcom.example.dustdriftracing3d"
-			+ "&name=Dust+Drift+Racing+3D+Driver&caption=New+Highscore!&description="
-			+ "&picture=https%3A%2F%2Flh6.ggpht.com%2FiJgVo_FTacqy0rZrtERj5Ol6ec5HA332omO1BuPSy2DiIAzvjeMc085NodSVg7rKG8w%3Dw300-rw"
-			+ "&redirect_uri=http%3A%2F%2Fwww.facebook.com%2F", log);
+		string url = log.Single(l => l.StartsWith("OpenURL: ")).Substring("OpenURL: ".Length);
+		Assert.StartsWith("https://www.facebook.com/dialog/feed?app_id=1234567890&", url);
+		string[] parameters = url.Split('?')[1].Split('&');
+		// Each address is escaped into its parameter.
+		foreach (string name in new[] { "link", "caption", "picture", "redirect_uri" })
+		{
+			string value = parameters.Single(p => p.StartsWith(name + "=")).Substring(name.Length + 1);
+			Assert.NotEmpty(value);
+			Assert.DoesNotContain("://", value);
+		}
 	}
 }

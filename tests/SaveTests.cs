@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +33,10 @@ public class SaveTests : GameTest
 		car.customizeValues.Spoiler = 1;
 		car.customizeValues.Neon = 1;
 		car.SelectedDecal = 3;
+		TutorialManager tutorials = TutorialManager.instance;
+		tutorials.tutorialState = 2;
+		tutorials.Tutorials[1].state = 1;
+		tutorials.StandAloneTutorials[2].completed = true;
 		account.Save();
 
 		Load("Title");
@@ -47,5 +52,9 @@ public class SaveTests : GameTest
 		Assert.Equal(new[] { 2, 2, 1, 1 }, new[] { back.CarColor, back.customizeValues.Wheel, back.customizeValues.Spoiler, back.customizeValues.Neon });
 		// The decal was never unlocked, so the save puts it back to 0.
 		Assert.Equal(0, back.SelectedDecal);
+		tutorials = TutorialManager.instance;
+		Assert.Equal(2, tutorials.tutorialState);
+		Assert.Equal(new[] { 0, 1, 0 }, tutorials.Tutorials.Select(t => t.state));
+		Assert.Equal(new[] { false, false, true }, tutorials.StandAloneTutorials.Select(t => t.completed));
 	}
 }

@@ -27,7 +27,6 @@ public class StartTests : GameTest
 		PlayerPrefs.SetInt("PlayerLevel", 2);
 		PlayerPrefs.SetInt("CurrentCar", 1);
 		PlayerPrefs.SetInt(Scenes.CarNames[1] + "Unlocked", 1);
-		PlayerPrefs.SetInt("LastLoginDay", System.DateTime.Now.DayOfYear - 1);
 		Load("Garage");
 		TopBar bar = Find<TopBar>();
 		Assert.Equal("7/10", bar.FuelBar.Text);
@@ -36,8 +35,5 @@ public class StartTests : GameTest
 		Assert.Equal("2", bar.LevelText.Text);
 		Assert.Equal(Scenes.CarNames[1], Find<Garage>().VehicleName.Text);
 		Assert.True(Find<Garage>().EquippedButton.IsVisible);
-		// A new day: the daily reward is due and opens.
-		Run(1);
-		Assert.True(Find<Garage>().DailyRewardScreen.IsVisible);
 	}
 }

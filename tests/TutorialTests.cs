@@ -141,9 +141,16 @@ public class TutorialTests : GameTest
 			Tap(tips[i][0]);
 			Run(1);
 			Assert.True(Shown(Control(tips[i][1])));
+			// The level-select tip closes from its second part.
+			if (i == 2)
+			{
+				Tap("TutorialManager.ExplainLevelSelectNew2");
+				Run(1);
+			}
 			Tap("TutorialManager." + tips[i][2]);
 			Run(1);
 			Assert.False(Shown(Control(tips[i][1])));
+			Assert.False(Shown(Tutorials.T_ExplainLevelSelectNew2));
 			Assert.Equal(1, PlayerPrefs.GetInt("StandAloneTutorials" + i + "Completed"));
 		}
 		Load("Garage");
@@ -192,28 +199,6 @@ public class TutorialTests : GameTest
 		}
 	}
 
-	[Fact]
-	public void TutorialProgressIsSavedWithTheAccountAndRestoredOnTheNextStart()
-	{
-		Seed(2, 0);
-		PlayerPrefs.SetInt("TutorialState1", 1);
-		PlayerPrefs.SetInt("StandAloneTutorials1Completed", 1);
-		Load("Title");
-		TutorialManager tutorials = Tutorials;
-		Assert.Equal(2, tutorials.tutorialState);
-		Assert.Equal(new[] { 0, 1, 0 }, tutorials.Tutorials.Select(t => t.state));
-		Assert.Equal(new[] { false, true, false }, tutorials.StandAloneTutorials.Select(t => t.completed));
-		tutorials.IncreaseState();
-		tutorials.StandAloneTutorials[2].completed = true;
-		Account.instance.Save();
-
-		Load("Title");
-		tutorials = Tutorials;
-		Assert.Equal(2, tutorials.tutorialState);
-		Assert.Equal(new[] { 0, 1, 1 }, tutorials.Tutorials.Select(t => t.state));
-		Assert.Equal(new[] { false, true, true }, tutorials.StandAloneTutorials.Select(t => t.completed));
-	}
-
 	/// <summary>
 	/// Builds the scene with the gang tutorial at its third step and the given steps added from
 	/// there, then starts it.
@@ -236,6 +221,9 @@ public class TutorialTests : GameTest
 		TutorialManager tutorials = StartWithSteps("World", "CheckTutorialAtStart", "ExplainGangRaces", "Harder", "SetDifficultEnemies");
 		Assert.True(Shown(tutorials.T_ExplainGangRaces));
 		Assert.Equal(0, Time.timeScale);
+		// The paused race's panel still reveals its whole text.
+		Run(1.5f);
+		Assert.Equal("Finish first to beat the gang.", tutorials.T_ExplainGangRaces.GetComponent<TutorialText>().TextToShow.Text);
 		Assert.False(GameManager.instance.audioListener.enabled);
 		Tap("TutorialManager.Close");
 		Assert.Equal(1, Time.timeScale);
