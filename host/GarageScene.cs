@@ -11,15 +11,18 @@ public static partial class Scenes
 		dfSprite ui = SceneKit.Control<dfSprite>("Screen", null);
 		account.topBar = BuildTopBar("TopBar", ui.transform);
 
-		// The garage camera orbits the car; customizing zooms it to a part.
-		GameObject camera = SceneKit.Obj("GarageCamera", null, new Vector3(0, 2.5f, -6f));
-		camera.transform.LookAt(Vector3.zero);
-		camera.AddComponent<Camera>();
-		camera.AddComponent<TouchCameraOrbit>();
-
 		GameObject cars = SceneKit.Obj("Cars");
 		foreach (Account.Car car in account.Cars)
 			car.GarageModel = GarageModel(car.Name, cars.transform);
+
+		// The orbit turns on a pivot at the cars' place; its child, the camera, looks at the car
+		// from behind and above. Customizing zooms the camera to a part.
+		GameObject orbit = SceneKit.Obj("CameraOrbit", null, cars.transform.position);
+		orbit.transform.eulerAngles = new Vector3(25, 0, 0);
+		orbit.AddComponent<TouchCameraOrbit>();
+		GameObject camera = SceneKit.Obj("GarageCamera", orbit.transform, new Vector3(0, 0, -6.5f));
+		camera.transform.LookAt(orbit.transform);
+		camera.AddComponent<Camera>();
 
 		Garage garage = SceneKit.Add<Garage>("Garage", ui.transform);
 		garage.garageCam = camera.GetComponent<Camera>();

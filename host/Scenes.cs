@@ -13,6 +13,9 @@ public static partial class Scenes
 {
 	public static readonly string[] CarNames = { "Falcon", "Viper", "Titan" };
 
+	// One gang for each four career levels up to MaxLevel 25: (25-1)/4 = 6.
+	static readonly string[] GangNames = { "Street Kings", "Night Riders", "Iron Wolves", "Red Dragons", "Ghost Crew", "Steel Sharks", "Black Aces" };
+
 	public static void Register()
 	{
 		EngineHost.RegisterScene("Title", BuildTitle);
@@ -51,7 +54,7 @@ public static partial class Scenes
 		account.Cars.Add(Car(CarNames[0], 5000, 50, 1, new float[] { 130, 150, 3200, 3800, 2200, 2600, 6, 8, 3, 5 }));
 		account.Cars.Add(Car(CarNames[1], 10000, 100, 1, new float[] { 140, 165, 3600, 4600, 2400, 3000, 7, 10, 4, 6 }));
 		account.Cars.Add(Car(CarNames[2], 20000, 200, 3, new float[] { 150, 180, 4200, 6000, 2800, 4000, 8, 15, 5, 10 }));
-		foreach (string gang in new[] { "Street Kings", "Night Riders" })
+		foreach (string gang in GangNames)
 			account.Career.Add(new Account.Gang { Name = gang, BossSkin = SceneKit.Texture(gang + " Boss"), MemberSkin = SceneKit.Texture(gang + " Member"), Body = new Material(gang + " Body") });
 		if (raceModels)
 			foreach (Account.Car car in account.Cars)

@@ -98,8 +98,8 @@ public class LevelSelectTests : GameTest
 		// MaxLevel 25 gives five levels a star.
 		Assert.Equal("1.00 0.60 0.00 0.00 0.00", Stars(select));
 		Assert.Equal("500", select.ModeReward.Text);
-		// Level 8 is past the two gangs' name index, so the last gang's name shows.
-		Assert.Equal("Gang Challenge: Night Riders", select.ModeName.Text);
+		// The name takes the gang as Level/4: level 8 shows the third gang's.
+		Assert.Equal("Gang Challenge: Iron Wolves", select.ModeName.Text);
 		Assert.Equal("Level: [color #ffcc00]8[/color]", select.ModeLevel.Text);
 		Assert.False(select.GangPortraits[0].IsVisible);
 		Assert.True(select.GangPortraits[1].IsVisible);

@@ -1,0 +1,84 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The host's scenes: a gang for every career level, the garage camera's orbit, the cameras in show.
+/// </summary>
+public class HostSceneTests : GameTest
+{
+	public HostSceneTests() { Veteran(); }
+
+	static string[] CameraLines()
+	{
+		return Program.Show().Split('\n').Select(l => l.TrimEnd()).Where(l => l.StartsWith("camera ")).ToArray();
+	}
+
+	static bool LooksAt(Transform camera, Vector3 target) { return Vector3.Angle(camera.forward, target - camera.position) < 2; }
+
+	[Fact]
+	public void TheGangsLastPastTheSecondBoss()
+	{
+		// The third gang's boss talks before its race.
+		PlayerPrefs.SetInt("LevelCareer", 12);
+		Load("Garage");
+		Tap("Garage.Race");
+		Run(1);
+		Tap("LevelSelect.SelectCareer");
+		Run(1);
+		Tap("LevelSelect.PlayRace");
+		Run(1);
+		Assert.True(Find<LevelSelect>().BossSmackTalk[2].IsVisible);
+
+		// A win at career 9 continues to the ladder with the third gang.
+		PlayerPrefs.SetInt("LevelCareer", 9);
+		PlayerPrefs.SetInt("GameState", (int)Account.GameState.GangRace);
+		Load("World");
+		Run(3.5f);
+		GameManager.instance.Player.transform.position = RaceManager.instance.currentRace.FinishBlock.transform.FindChild("BrakeZone").position;
+		Run(3);
+		Tap("InterfaceManager.Continue");
+		Run(1);
+		Assert.True(InterfaceManager.instance.LadderScreen.IsVisible);
+		Assert.True(InterfaceManager.instance.GangPortraits[2].IsVisible);
+	}
+
+	[Fact]
+	public void TheGarageCameraOrbitsTheCarAndZoomsToAWheel()
+	{
+		Load("Garage");
+		Transform camera = Find<Garage>().garageCam.transform;
+		Vector3 car = Account.instance.Cars[0].GarageModel.transform.position;
+		Vector3 before = camera.position;
+		Program.Input("touch 50 0");
+		Assert.Equal(Vector3.Distance(before, car), Vector3.Distance(camera.position, car), 3);
+		Assert.True(Vector3.Distance(before, camera.position) > 0.3f);
+		Assert.True(LooksAt(camera, car));
+		for (int i = 0; i < 20; i++)
+		{
+			Program.Input("touch 0 -200");
+			Assert.InRange(camera.eulerAngles.x, 20, 88.001f);
+			Assert.True(LooksAt(camera, car));
+		}
+
+		Tap("Garage.OpenCustomize");
+		Run(1);
+		Tap("CustomizeMenu.SelectWheel");
+		Run(1.5f);
+		Vector3 wheel = Account.instance.Cars[0].GarageModel.GetComponent<CustomizableCar>().currentWheel.Item.transform.position;
+		Assert.True(Vector3.Distance(camera.position, wheel) < 2.5f);
+		Assert.True(LooksAt(camera, wheel));
+	}
+
+	[Fact]
+	public void ShowEndsWithALineForEachEnabledCamera()
+	{
+		Load("Garage");
+		Assert.Equal(new[] { "camera GarageCamera at (0.0, 2.7, -5.9) pitch 25 yaw 0" }, CameraLines());
+		// The race camera follows the car; the fly-past camera is off.
+		PlayerPrefs.SetInt("GameState", (int)Account.GameState.GangRace);
+		Load("World");
+		Run(3.5f);
+		Assert.Equal(new[] { "camera RaceCamera at (0.0, 4.5, -46.5) pitch 22 yaw 0" }, CameraLines());
+	}
+}
