@@ -111,7 +111,6 @@ namespace UnityEngine
 		public static void PressKey(KeyCode key) { keys.Add(key); }
 		public static void SetTouches(params Touch[] list) { touches = list.ToList(); }
 		public static void SetTilt(Vector3 acceleration) { tilt = acceleration; }
-		public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
 
 		internal static void Quit()
 		{
@@ -327,13 +326,12 @@ namespace UnityEngine
 		}
 	}
 
-	public enum KeyCode { None, Escape, Space, Return, UpArrow, DownArrow, LeftArrow, RightArrow }
+	public enum KeyCode { Escape, UpArrow, DownArrow, LeftArrow, RightArrow }
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Moved }
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }

@@ -11,7 +11,7 @@ namespace UnityEngine
 		public int height;
 	}
 
-	public enum TextureFormat { RGB24, ARGB32 }
+	public enum TextureFormat { RGB24 }
 
 	public class Texture2D : Texture
 	{

@@ -59,7 +59,6 @@ namespace UnityEngine
 	public class Collision
 	{
 		public GameObject gameObject { get; internal set; }
-		public Vector3 relativeVelocity { get; internal set; }
 	}
 
 	public static class Physics
@@ -112,10 +111,8 @@ namespace UnityEngine
 					}
 					else
 					{
-						Vector3 va = ra == null ? Vector3.zero : ra.velocity;
-						Vector3 vb = rb == null ? Vector3.zero : rb.velocity;
-						Send(a, ra, "OnCollisionEnter", new Collision { gameObject = b.gameObject, relativeVelocity = vb - va });
-						Send(b, rb, "OnCollisionEnter", new Collision { gameObject = a.gameObject, relativeVelocity = va - vb });
+						Send(a, ra, "OnCollisionEnter", new Collision { gameObject = b.gameObject });
+						Send(b, rb, "OnCollisionEnter", new Collision { gameObject = a.gameObject });
 					}
 				}
 		}

@@ -21,11 +21,6 @@ namespace UnityEngine
 
 		public bool isDone { get { return request.IsCompleted; } }
 
-		public string error
-		{
-			get { return request.IsFaulted ? request.Exception.GetBaseException().Message : null; }
-		}
-
 		public byte[] bytes
 		{
 			get { return isDone && !request.IsFaulted && !request.IsCanceled ? request.Result : new byte[0]; }
