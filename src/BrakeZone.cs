@@ -10,12 +10,10 @@ public class BrakeZone : MonoBehaviour
 
 	void OnTriggerEnter (Collider other)
 	{
-		if (!isFinish || GameManager.instance == null || RaceManager.instance == null)
+		if (!isFinish)
 			return;
 
-		GameObject car = other.attachedRigidbody != null ? other.attachedRigidbody.gameObject : other.gameObject;
-
-		if (car == GameManager.instance.Player || other.gameObject == GameManager.instance.Player) {
+		if (other.gameObject == GameManager.instance.Player) {
 			// playerFinished stays set until the next race resets it, and endRace is set once the
 			// race has been scored, so the finish ends a race only once.
 			if (!GameManager.instance.playerFinished && !RaceManager.instance.endRace) {
@@ -25,11 +23,10 @@ public class BrakeZone : MonoBehaviour
 			return;
 		}
 
-		RRCCSmartAI ai = car.GetComponent<RRCCSmartAI> ();
-		if (ai != null && !ai.finished) {
+		RRCCSmartAI ai = other.GetComponent<RRCCSmartAI> ();
+		if (!ai.finished) {
 			ai.finished = true;
-			if (RaceManager.instance.currentRaceStats != null)
-				RaceManager.instance.currentRaceStats.AIFinished++;
+			RaceManager.instance.currentRaceStats.AIFinished++;
 		}
 	}
 }

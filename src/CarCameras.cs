@@ -16,9 +16,6 @@ public class CarCameras : MonoBehaviour
 
 	void LateUpdate ()
 	{
-		if (target == null)
-			return;
-
 		wantedYawRotationAngle = target.eulerAngles.y + yawAngle;
 		currentYawRotationAngle = Mathf.LerpAngle (currentYawRotationAngle, wantedYawRotationAngle, rotationDamping * Time.deltaTime);
 

@@ -19,9 +19,7 @@ public class CarCustomize : MonoBehaviour
 
 	void ShowOnly (List<GameObject> variations, int index)
 	{
-		for (int i = 0; i < variations.Count; i++) {
-			if (variations [i] != null)
-				variations [i].SetActive (i == index);
-		}
+		for (int i = 0; i < variations.Count; i++)
+			variations [i].SetActive (i == index);
 	}
 }

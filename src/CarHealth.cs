@@ -14,25 +14,16 @@ public class CarHealth : MonoBehaviour
 
 	void OnCollisionEnter (Collision collision)
 	{
-		if (GameManager.instance == null)
-			return;
-
-		// The hit collider may sit on a child of the AI car.
-		RRCCSmartAI ai = null;
-		for (Transform t = collision.gameObject.transform; t != null && ai == null; t = t.parent)
-			ai = t.GetComponent<RRCCSmartAI> ();
+		RRCCSmartAI ai = collision.gameObject.GetComponent<RRCCSmartAI> ();
 		if (ai != null && !ai.takenDown) {
 			GameManager.instance.Takedown (ai.gameObject);
 			return;
 		}
 
 		health -= 1f;
-		if (GameManager.instance.Crash != null)
-			GameManager.instance.Crash.Play ();
-		if (SparksLeft != null)
-			SparksLeft.enableEmission = true;
-		if (SparksRight != null)
-			SparksRight.enableEmission = true;
+		GameManager.instance.Crash.Play ();
+		SparksLeft.enableEmission = true;
+		SparksRight.enableEmission = true;
 
 		if (health <= 0f && !dead) {
 			dead = true;

@@ -15,9 +15,6 @@ public class PrefabPoolManager : MonoBehaviour
 
 	public void DespawnNPC (NPC npc)
 	{
-		if (npc == null)
-			return;
-
 		npc.gameObject.SetActive (false);
 		npc.transform.parent = transform;
 	}
