@@ -13,18 +13,21 @@ public class HouseAdTests : GameTest
 		dfWebSprite banner = ad.GetComponent<dfWebSprite>();
 		// Before the answer is in, a click does nothing.
 		Tap("HouseAdDaikon.Click");
-		for (int i = 0; i < 500 && (banner.Texture == null || banner.Opacity < 1); i++)
+		// Each pass sleeps 10 ms, so 3000 passes wait 30 s or more: the first HTTP request can be slow.
+		for (int i = 0; i < 3000 && (banner.Texture == null || banner.Opacity < 1); i++)
 		{
 			Thread.Sleep(10);
 			EngineHost.Frame();
 		}
-		Assert.Equal(300, banner.Texture.width);
-		Assert.Equal(250, banner.Texture.height);
+		// The server's image, not the game's 300x250 placeholder.
+		Assert.NotNull(banner.Texture);
+		Assert.Equal(64, banner.Texture.width);
+		Assert.Equal(32, banner.Texture.height);
 		Assert.Equal(1f, banner.Opacity);
 		Assert.DoesNotContain(log, l => l.StartsWith("OpenURL"));
 
 		Tap("HouseAdDaikon.Click");
-		for (int i = 0; i < 500 && !log.Contains("OpenURL: https://ads.example/landing?id=house-1"); i++)
+		for (int i = 0; i < 3000 && !log.Contains("OpenURL: https://ads.example/landing?id=house-1"); i++)
 		{
 			Thread.Sleep(10);
 			EngineHost.Frame();

@@ -11,7 +11,7 @@ using System.Threading;
 
 public static class HouseAdServer
 {
-	private static readonly byte[] banner = MakePng(300, 250);
+	private static readonly byte[] banner = MakePng(64, 32);
 
 	// The link a house-ad id's click gives, where it is not the landing page.
 	public static readonly ConcurrentDictionary<string, string> links = new ConcurrentDictionary<string, string>();
