@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The host's scenes: a gang for every career level, the garage camera's orbit, the cameras in show.
+/// The host's scenes: the garage camera's orbit, the cameras in show.
 /// </summary>
 public class HostSceneTests : GameTest
 {
@@ -15,33 +15,6 @@ public class HostSceneTests : GameTest
 	}
 
 	static bool LooksAt(Transform camera, Vector3 target) { return Vector3.Angle(camera.forward, target - camera.position) < 2; }
-
-	[Fact]
-	public void TheGangsLastPastTheSecondBoss()
-	{
-		// The third gang's boss talks before its race.
-		PlayerPrefs.SetInt("LevelCareer", 12);
-		Load("Garage");
-		Tap("Garage.Race");
-		Run(1);
-		Tap("LevelSelect.SelectCareer");
-		Run(1);
-		Tap("LevelSelect.PlayRace");
-		Run(1);
-		Assert.True(Find<LevelSelect>().BossSmackTalk[2].IsVisible);
-
-		// A win at career 9 continues to the ladder with the third gang.
-		PlayerPrefs.SetInt("LevelCareer", 9);
-		PlayerPrefs.SetInt("GameState", (int)Account.GameState.GangRace);
-		Load("World");
-		Run(3.5f);
-		GameManager.instance.Player.transform.position = RaceManager.instance.currentRace.FinishBlock.transform.FindChild("BrakeZone").position;
-		Run(3);
-		Tap("InterfaceManager.Continue");
-		Run(1);
-		Assert.True(InterfaceManager.instance.LadderScreen.IsVisible);
-		Assert.True(InterfaceManager.instance.GangPortraits[2].IsVisible);
-	}
 
 	[Fact]
 	public void TheGarageCameraOrbitsTheCarAndZoomsToAWheel()

@@ -168,21 +168,25 @@ public class LevelSelectTests : GameTest
 		Assert.Equal(0f, container.Position.x);
 	}
 
-	[Fact]
-	public void PlayRaceOnABossLevelShowsThatGangsSmackTalkFirst()
+	// Level 12 is the third gang's boss: the host has a gang for every career level.
+	[Theory]
+	[InlineData(4)]
+	[InlineData(12)]
+	public void PlayRaceOnABossLevelShowsThatGangsSmackTalkFirst(int level)
 	{
-		LevelSelect select = OpenLevelSelect(4);
+		LevelSelect select = OpenLevelSelect(level);
 		Tap("LevelSelect.SelectCareer");
 		Run(1);
 		Tap("LevelSelect.PlayRace");
 		Run(1);
-		Assert.True(select.BossSmackTalk[0].IsVisible);
-		Assert.False(select.BossSmackTalk[1].IsVisible);
+		dfSprite talk = select.BossSmackTalk[(level - 1) / 4];
+		Assert.True(talk.IsVisible);
+		Assert.Single(select.BossSmackTalk, t => t.IsVisible);
 		Assert.True(TutorialManager.instance.GarageTutorialContainer.IsVisible);
 		Assert.False(select.OneTimePurchaseScreen.IsVisible);
 		Tap("LevelSelect.CloseSmackTalk");
 		Run(1);
-		Assert.False(select.BossSmackTalk[0].IsVisible);
+		Assert.False(talk.IsVisible);
 		Assert.False(TutorialManager.instance.GarageTutorialContainer.IsVisible);
 		Assert.True(select.OneTimePurchaseScreen.IsVisible);
 	}

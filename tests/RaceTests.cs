@@ -469,6 +469,7 @@ public class RaceTests : GameTest
 	[Theory]
 	[InlineData(1, Account.GameState.GangRace)]
 	[InlineData(3, Account.GameState.BossRace)]
+	[InlineData(9, Account.GameState.GangRace)]
 	public void ContinueShowsTheLadderWithTheNextCareerRace(int level, Account.GameState next)
 	{
 		PlayerPrefs.SetInt("LevelCareer", level);
@@ -483,7 +484,8 @@ public class RaceTests : GameTest
 		Assert.Equal(next, Account.instance.gameState);
 		Assert.Equal("Level: " + (level + 1), Plain(Hud.ModeLevel.Text));
 		Assert.Equal(Account.instance.ConvertMoney(100 + 50 * (level + 1)), Hud.ModeReward.Text);
-		Assert.True(Hud.GangPortraits[0].IsVisible);
+		// Level 10 is in the third gang: the host has a gang for every career level.
+		Assert.True(Hud.GangPortraits[level / 4].IsVisible);
 		// Before a boss the boss talks; a gang race is run again.
 		bool boss = next == Account.GameState.BossRace;
 		Tap("InterfaceManager.NextLevel");
