@@ -80,11 +80,12 @@ public static partial class Scenes
 	/// <summary>
 	/// One race of straight blocks along z, BlockSize apart, each with two AI waypoints that are also
 	/// the race's waypoints in road order; the finish block's BrakeZone lies across the road.
+	/// The last level's route takes MaxLevel + 2 blocks and the finish block after them.
 	/// </summary>
 	static void BuildRace(RaceManager races)
 	{
 		Race race = SceneKit.Add<Race>("Race");
-		for (int i = 0; i < 12; i++)
+		for (int i = 0; i < Account.FindObjectOfType<Account>().MaxLevel + 3; i++)
 		{
 			GameObject go = SceneKit.Obj("Block " + i, race.transform, new Vector3(0, 0, i * races.BlockSize));
 			BoxCollider area = go.AddComponent<BoxCollider>();

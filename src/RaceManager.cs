@@ -141,12 +141,12 @@ public class RaceManager : MonoBehaviour {
         float playerStart = Vector3.Distance(GameManager.instance.Player.transform.position, startArrowTarget.position);
         float playerStartPerc = (100f / trackDistance) * playerStart;
 
-        // Each waypoint step from the start is worth 100/(end-start), using integer division. For
-        // example, 8 steps give 12 each, so being 3 steps in counts as 36.
-        float currentWaypointValue = (100 / (endArrowTarget - startArrowIndex)) * (currentArrowTarget - startArrowIndex);
+        // Each waypoint step from the start is worth 100/(end-start). For
+        // example, 8 steps give 12.5 each, so being 3 steps in counts as 37.5.
+        float currentWaypointValue = (100f / (endArrowTarget - startArrowIndex)) * (currentArrowTarget - startArrowIndex);
         float distFromWaypointValue = (100 / curTrackDistance) * Vector3.Distance(GameManager.instance.Player.transform.position, currentRace.Waypoints[currentArrowTarget].position);
         // Adds the share of the current segment already covered. Halfway to the next waypoint with
-        // singlePerc 12 gives 36 + 12 - 6 = 42.
+        // singlePerc 12.5 gives 37.5 + 12.5 - 6.25 = 43.75.
         float totalActualPerc = currentWaypointValue + singlePerc - (singlePerc * (distFromWaypointValue / 100f));
 
 
@@ -533,8 +533,8 @@ public class RaceManager : MonoBehaviour {
 
         curTrackDistance = Vector3.Distance(startArrowTarget.position, currentRace.Waypoints[currentArrowTarget].position);
 
-        // The same per-step share that UpdateArrow uses, with integer division: 8 steps give 12.
-        singlePerc = 100 / (endArrowTarget - startArrowIndex);
+        // The same per-step share that UpdateArrow uses: 8 steps give 12.5.
+        singlePerc = 100f / (endArrowTarget - startArrowIndex);
 
         currentRace.SwitchActiveBlock(currentRace.startPoint);
         GameManager.instance.RaceConstructed();

@@ -469,12 +469,19 @@ public class RaceTests : GameTest
 	[Theory]
 	[InlineData(1, Account.GameState.GangRace)]
 	[InlineData(3, Account.GameState.BossRace)]
-	[InlineData(9, Account.GameState.GangRace)]
+	[InlineData(18, Account.GameState.GangRace)]
 	public void ContinueShowsTheLadderWithTheNextCareerRace(int level, Account.GameState next)
 	{
 		PlayerPrefs.SetInt("LevelCareer", level);
 		GameManager game = Race(Account.GameState.GangRace);
+		// Along the route a waypoint at a time, so the progress follows, then over the finish line.
+		foreach (Transform waypoint in Races.currentRace.Waypoints.Where(w => w.position.z > Player.position.z && w.position.z < Finish.z))
+			MoveTo(Player, waypoint.position);
 		MoveTo(Player, Finish);
+		// The share of the route driven: on level 18's 20 blocks all but the few points the finish line
+		// lies short of the last waypoint.
+		if (level == 18)
+			Assert.InRange(Percent(), 95, 101);
 		Run(3);
 		Assert.Equal(new[] { "Base Reward", "Track Time Reward", "Placement Reward", "Daily Bonus Reward", "Video Reward" }, Hud.RewardEntries.Take(5).Select(r => Plain(r.Text)));
 		Tap("InterfaceManager.Continue");
@@ -484,7 +491,7 @@ public class RaceTests : GameTest
 		Assert.Equal(next, Account.instance.gameState);
 		Assert.Equal("Level: " + (level + 1), Plain(Hud.ModeLevel.Text));
 		Assert.Equal(Account.instance.ConvertMoney(100 + 50 * (level + 1)), Hud.ModeReward.Text);
-		// Level 10 is in the third gang: the host has a gang for every career level.
+		// Level 19 is in the fifth gang: the host has a gang for every career level.
 		Assert.True(Hud.GangPortraits[level / 4].IsVisible);
 		// Before a boss the boss talks; a gang race is run again.
 		bool boss = next == Account.GameState.BossRace;
