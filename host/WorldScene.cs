@@ -85,7 +85,8 @@ public static partial class Scenes
 	static void BuildRace(RaceManager races)
 	{
 		Race race = SceneKit.Add<Race>("Race");
-		for (int i = 0; i < Account.FindObjectOfType<Account>().MaxLevel + 3; i++)
+		int blocks = Account.FindObjectOfType<Account>().MaxLevel + 3;
+		for (int i = 0; i < blocks; i++)
 		{
 			GameObject go = SceneKit.Obj("Block " + i, race.transform, new Vector3(0, 0, i * races.BlockSize));
 			BoxCollider area = go.AddComponent<BoxCollider>();
