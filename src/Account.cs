@@ -625,6 +625,17 @@ public class Account : MonoBehaviour
 		currentRaceDoekoez = 0;
 	}
 
+	/// <summary>
+	/// Days from a saved day of the year to today. A day later in the year than today was last year.
+	/// </summary>
+	public static int DaysSince(int dayOfYear)
+	{
+		DateTime now = DateTime.Now;
+		if (dayOfYear > now.DayOfYear)
+			return now.DayOfYear + (DateTime.IsLeapYear(now.Year - 1) ? 366 : 365) - dayOfYear;
+		return now.DayOfYear - dayOfYear;
+	}
+
 	public int GetFuelPrice()
 	{
 		// The price is the missing fuel times 50 per level. For example, Fuel 7 at Level 3 gives

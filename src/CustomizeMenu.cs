@@ -998,7 +998,7 @@ public class CustomizeMenu : MonoBehaviour{
 			// Make the current index a new previous index
 			// Set it as such for all things that can be bought to install
 			prevIndex = curIndex;
-			// The first visible arrow set, checked in wheel, neon, spoiler order, decides which
+			// The first visible arrow set, checked in wheel, neon, spoiler, color order, decides which
 			// saved slot receives the bought index. An arrow still fading out counts as visible,
 			// because OpacityAnimation clears IsVisible only at the end.
 			if(WheelArrows.GetComponent<dfControl>().IsVisible){
@@ -1011,6 +1011,9 @@ public class CustomizeMenu : MonoBehaviour{
 			}
 			else if(SpoilerArrows.GetComponent<dfControl>().IsVisible){
 				thisCar.customizeValues.Spoiler = prevIndex;
+			}
+			else if(ColorArrows.GetComponent<dfControl>().IsVisible){
+				thisCar.customizeValues.CarColor = prevIndex;
 			}
 			// Save everything
 			Garage.instance.SetCredits();

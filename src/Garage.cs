@@ -388,7 +388,7 @@ public class Garage : MonoBehaviour {
 		// slots. A longer gap drops it by one, not below 0. A gap of 0 changes nothing but still
 		// shows the screen. Example with 7 slots: at streak 7 the next day pays a 5000 bonus and
 		// the streak stays 7.
-		if(DateTime.Now.DayOfYear - Account.instance.LastLoginDay==1)
+		if(Account.DaysSince(Account.instance.LastLoginDay)==1)
 		{
 			if(Account.instance.CurrentDailyReward==maxDays)
 			{
@@ -408,7 +408,7 @@ public class Garage : MonoBehaviour {
 
 			Account.instance.MiniSave();
 		}
-		else if(DateTime.Now.DayOfYear - Account.instance.LastLoginDay > 1)
+		else if(Account.DaysSince(Account.instance.LastLoginDay) > 1)
 		{
 			Account.instance.CurrentDailyReward = Mathf.Clamp(Account.instance.CurrentDailyReward - 1,0,maxDays);
 			Account.instance.LastLoginDay = DateTime.Now.DayOfYear;
@@ -442,6 +442,7 @@ public class Garage : MonoBehaviour {
 	public void CloseDailyReward()
 	{
 		StartCoroutine("OpacityAnimation",new OpacityOptions(DailyRewardScreen,null));
+		if(currentPopUpWindow == DailyRewardScreen) currentPopUpWindow = null;
 	}
 
 	public void SetAllCarColors()
@@ -568,13 +569,12 @@ public class Garage : MonoBehaviour {
 		if(updateImportTimer)
 		{
 			System.DateTime dt = System.DateTime.Now;
-			// Times are seconds since midnight. Example: bought at 23:50 (85800) with ImportTime
-			// 600, ready at 86400. Any later day of year also unlocks. timeLeft 125 is shown as
+			// Times are seconds since midnight of the bought day. Example: bought at 23:50 (85800)
+			// with ImportTime 600, ready at 86400, the next midnight. timeLeft 125 is shown as
 			// "2:05".
-			float time = (dt.Hour*3600+dt.Minute*60+dt.Second);
+			float time = Account.DaysSince(Account.instance.Cars[currentCarSelected].boughtDay)*86400+(dt.Hour*3600+dt.Minute*60+dt.Second);
 			float timeLeft = Account.instance.Cars[currentCarSelected].boughtTime+Account.instance.Cars[currentCarSelected].ImportTime-time;
-			if(Account.instance.Cars[currentCarSelected].boughtDay < System.DateTime.Now.DayOfYear ||
-			   Account.instance.Cars[currentCarSelected].boughtTime+Account.instance.Cars[currentCarSelected].ImportTime <= time)
+			if(Account.instance.Cars[currentCarSelected].boughtTime+Account.instance.Cars[currentCarSelected].ImportTime <= time)
 			{
 				UnlockCar();
 			}
@@ -590,7 +590,7 @@ public class Garage : MonoBehaviour {
 				// specialDuration is in seconds, so 300 gives a 5:00 countdown from
 				// specialStartTime. A later day of year ends the offer immediately.
 				float timeLeft = specialStartTime+specialDuration-time;
-				if(specialStartDay < System.DateTime.Now.DayOfYear || specialStartTime+specialDuration <= time)
+				if(Account.DaysSince(specialStartDay) > 0 || specialStartTime+specialDuration <= time)
 				{
 					SpecialCompleted();
 					return;
@@ -676,6 +676,7 @@ public class Garage : MonoBehaviour {
 	public void CloseQuitScreen()
 	{
 		StartCoroutine("OpacityAnimation",new OpacityOptions(QuitScreen,null));
+		if(currentPopUpWindow == QuitScreen) currentPopUpWindow = null;
 	}
 
 	public void SetCredits()
@@ -992,6 +993,7 @@ public class Garage : MonoBehaviour {
 	public void CloseRate()
 	{
 		StartCoroutine("OpacityAnimation",new OpacityOptions(RateScreen,null));
+		if(currentPopUpWindow == RateScreen) currentPopUpWindow = null;
 
 		// The daily reward is not opened while the rating prompt is up, so it is shown 2 s after
 		// it closes if still unseen today.
@@ -1006,6 +1008,7 @@ public class Garage : MonoBehaviour {
 	public void NeverRate()
 	{
 		StartCoroutine("OpacityAnimation",new OpacityOptions(RateScreen,null));
+		if(currentPopUpWindow == RateScreen) currentPopUpWindow = null;
 		// NoRate set to 1 stops the rating prompt for good. Rate sets it too.
 		PlayerPrefs.SetInt("NoRate",1);
 	}
@@ -1014,6 +1017,7 @@ public class Garage : MonoBehaviour {
 	{
 		Application.OpenURL("https://play.google.com/store/apps/details?id="+Account.instance.publicationCodes.PackageName);
 		StartCoroutine("OpacityAnimation",new OpacityOptions(RateScreen,null));
+		if(currentPopUpWindow == RateScreen) currentPopUpWindow = null;
 		PlayerPrefs.SetInt("NoRate",1);
 	}
 
@@ -1563,6 +1567,8 @@ public class Garage : MonoBehaviour {
 
 		GameObject Normal = Account.instance.Cars[currentPlateauIndex].GarageModel.transform.FindChild("Normal").gameObject;
 		GameObject Silhouette = Account.instance.Cars[currentPlateauIndex].GarageModel.transform.FindChild("Silhouette").gameObject;
+		Normal.SetActive(Account.instance.Cars[currentPlateauIndex].Unlocked);
+		Silhouette.SetActive(!Account.instance.Cars[currentPlateauIndex].Unlocked);
 		
 		customizeButton.IsVisible = Account.instance.Cars[currentPlateauIndex].Unlocked;
 		lockedButton.IsVisible = !Account.instance.Cars[currentPlateauIndex].Unlocked;
@@ -1801,6 +1807,8 @@ public class Garage : MonoBehaviour {
 
 	public void Upgrade()
 	{
+		// The maxed marker is up while the selected stat is at level 5: there is nothing to buy.
+		if(UpgradeMaxedSprite.IsVisible) return;
 
 		int base_price = currentCar.Price / 5;
 
@@ -1868,6 +1876,7 @@ public class Garage : MonoBehaviour {
 
 	public void UpgradeWithDiamonds()
 	{
+		if(UpgradeMaxedSprite.IsVisible) return;
 		int base_price = currentCar.Price / 5;
 		
 		// The diamond cost is ConvertDiamonds of one fifth of base price, the same at every level.

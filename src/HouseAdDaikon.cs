@@ -35,8 +35,10 @@ public class HouseAdDaikon : MonoBehaviour
 		yield return www;
 		
     	// The reply is split on "-vg-": part 1 is kept as the click URL and part 2 is fetched as
-    	// the 300x250 image.
+    	// the 300x250 image. A failed request or a reply with no ad has no such parts: no banner.
     	string[] arr = www.text.Split(new string[] { "-vg-" }, StringSplitOptions.None);
+		if (arr.Length < 3)
+			yield break;
 		bannerurl = arr[1].ToString();
 		
 		www = new WWW(arr[2].ToString());

@@ -552,8 +552,8 @@ public class InterfaceManager : MonoBehaviour{
     }
 
     public void UpdatePercentageTrack(int index, int end) {
-        // end must be nonzero. 100 / end is integer division, so an end above 100 gives 0.
-        int nu = (int)index * (100 / end);
+        // end must be nonzero.
+        int nu = (int)index * 100 / end;
         PercentageOfTrack.Text = color + nu + colorend + " %";
     }
 

@@ -32,15 +32,14 @@ public class MessageSystem : MonoBehaviour
 					Message.IsVisible = true;
 				
 				System.DateTime timeNow = System.DateTime.Now;
-				// Time of day in seconds. For example, 14:05:30 gives 50730. boughtTime is
-				// compared in the same unit.
-				float timeN = (timeNow.Hour * 3600) + (timeNow.Minute * 60) + timeNow.Second;
+				// Seconds since midnight of the bought day: 14:05:30 on that day gives 50730, and
+				// each day since adds 86400. boughtTime is compared in the same unit.
+				float timeN = Account.DaysSince(importCar.boughtDay) * 86400 + (timeNow.Hour * 3600) + (timeNow.Minute * 60) + timeNow.Second;
 				
 				float import = (importCar.boughtTime + importCar.ImportTime) - timeN;
 				
-				// Any later day of the year counts as finished, as does reaching bought time plus
-				// import time.
-				if ((importCar.boughtDay < System.DateTime.Now.DayOfYear) || (importCar.boughtTime + importCar.ImportTime) <= timeN)
+				// Finished once bought time plus import time is reached, on any day.
+				if ((importCar.boughtTime + importCar.ImportTime) <= timeN)
 				{
 				    TimerCompleted();
 				    return;

@@ -179,6 +179,8 @@ public class RaceManager : MonoBehaviour {
     public void RemoveAllAI() {
         List<Transform> localAIs = new List<Transform>(AIsInScene);
         localAIs.ForEach(child => Destroy(child.gameObject));
+        AIsInScene.Clear();
+        AIsPresent = 0;
     }
 
     void CheckAIPositioning() {
@@ -257,8 +259,8 @@ public class RaceManager : MonoBehaviour {
         var randomNegitive = (UnityEngine.Random.Range(0, 2) == 1) ? 1 : -1;
 
         // The spawn point is 7.5 units behind the player, with a 5 unit offset to a random side
-        // taken from the player's forward with x and z swapped.
-        Vector3 spawn = GameManager.instance.Player.transform.position + (GameManager.instance.Player.transform.forward * -7.5f) + (new Vector3(GameManager.instance.Player.transform.forward.z, 0, GameManager.instance.Player.transform.forward.x) * (5 * randomNegitive));
+        // along the player's forward turned a right angle on the ground.
+        Vector3 spawn = GameManager.instance.Player.transform.position + (GameManager.instance.Player.transform.forward * -7.5f) + (new Vector3(GameManager.instance.Player.transform.forward.z, 0, -GameManager.instance.Player.transform.forward.x) * (5 * randomNegitive));
         randomSpawnAI.position = spawn + new Vector3(0, 0.5f, 0);
         randomSpawnAI.transform.LookAt(instance.navigationTarget.position);
         var ai = randomSpawnAI.GetComponent<RRCCSmartAI>();
@@ -372,7 +374,7 @@ public class RaceManager : MonoBehaviour {
                     currentRaceStats.PlayerWon = true;
                 }
                 InterfaceManager.instance.ShowEndScreen(currentRaceStats);
-                Analytics.gua.sendEventHit("End GangTutorial", "Won"); 
+                Analytics.gua.sendEventHit("End GangTutorial", currentRaceStats.PlayerWon ? "Won" : "Lose"); 
             }
             else {
                 currentRaceStats.PlayerWon = false;
@@ -387,7 +389,7 @@ public class RaceManager : MonoBehaviour {
                     Account.instance.LevelCareer++;
                 }
                 InterfaceManager.instance.ShowEndScreen(currentRaceStats);
-                Analytics.gua.sendEventHit("End GangRace", "Won"); 
+                Analytics.gua.sendEventHit("End GangRace", currentRaceStats.PlayerWon ? "Won" : "Lose"); 
             }
             else {
                 currentRaceStats.PlayerWon = false;
@@ -483,6 +485,7 @@ public class RaceManager : MonoBehaviour {
                     currentRace.Blocks[i].gameObject.SetActive(true);
                 }
                 else {
+                    placedFinish = false;
                     currentRace.FinishBlock.transform.position = currentRace.Blocks[i].transform.position;
                 currentRace.finishBlockIndex = i;
                 float prevAngle = -1;
@@ -599,6 +602,7 @@ public class RaceManager : MonoBehaviour {
     }
 
     public void SpawnBossAtStart() {
+        raceAIs.Clear();
         // Every 4 career levels move the opponent one entry along Career, clamped to the last
         // entry. For example, LevelCareer 9 gives entry 2.
         var career = Mathf.FloorToInt(Mathf.Clamp((Account.instance.LevelCareer - 1) / 4, 0, Account.instance.Career.Count - 1));
@@ -626,7 +630,9 @@ public class RaceManager : MonoBehaviour {
 
         colorIndexes.RemoveAt(randomIndex);
 
-        ai.myBody.materials[ai.BodyChannel] = ai.BodyVariations[0];
+        Material[] materials = ai.myBody.materials;
+        materials[ai.BodyChannel] = ai.BodyVariations[0];
+        ai.myBody.materials = materials;
 
         ai.BodyVariations[0].mainTexture = AIColors[randomIndex];
 
@@ -640,6 +646,7 @@ public class RaceManager : MonoBehaviour {
     }
 
     public void SpawnCriminalAtStart(float modifier = 0.6f) {
+        raceAIs.Clear();
 
         // The criminal's car is any career entry at random, not tied to progress.
         var career = UnityEngine.Random.Range(0, Account.instance.Career.Count);
@@ -667,7 +674,9 @@ public class RaceManager : MonoBehaviour {
 
         colorIndexes.RemoveAt(randomIndex);
 
-        ai.myBody.materials[ai.BodyChannel] = ai.BodyVariations[0];
+        Material[] materials = ai.myBody.materials;
+        materials[ai.BodyChannel] = ai.BodyVariations[0];
+        ai.myBody.materials = materials;
 
         ai.BodyVariations[0].mainTexture = AIColors[randomIndex];
 

@@ -37,7 +37,7 @@ public class TopBar : MonoBehaviour {
 		
 		// Animates only when the amount rose from a positive previous value. The label then
 		// changes in ContinueCashAnimation.
-		if (prevCash > 0 && prevCash < Account.instance.Money)
+		if (prevCash > 0 && prevCash < Account.instance.Money + Account.instance.currentRaceDoekoez)
 		{
 			StartCashAnimation();
 		}

@@ -57,9 +57,9 @@ public class TouchCameraOrbit : MonoBehaviour
 					transform.Rotate(0, h, 0, Space.World);
 					v = verticalSpeed * delta.y;
 					transform.Rotate(-v, 0, 0, Space.Self);
-					// The auto-spin direction follows the sign of the last vertical drag.
+					// The auto-spin direction follows the sign of the last horizontal drag.
 					// Mathf.Sign gives 1 for zero.
-					lastHorizontal = Mathf.Sign(delta.y);
+					lastHorizontal = Mathf.Sign(delta.x);
 				}
 			}
 		}

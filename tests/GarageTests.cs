@@ -85,6 +85,12 @@ public class GarageTests : GameTest
 		Assert.Equal(3, PlayerPrefs.GetInt("CurrentDailyReward"));
 		Assert.True(Slot(garage.DailyRewards[2], "Collected"));
 		Assert.True(Slot(garage.DailyRewards[3], "NotCollected"));
+
+		// A last login later in the year than today was last year.
+		PlayerPrefs.SetInt("LastLoginDay", Today() + 1);
+		garage = StartGarage();
+		Assert.True(garage.DailyRewardLost.IsVisible);
+		Assert.Equal(Today(), PlayerPrefs.GetInt("LastLoginDay"));
 	}
 
 	[Fact]
@@ -250,6 +256,20 @@ public class GarageTests : GameTest
 		Assert.Equal("Importing \nViper", messages.Name.Text);
 		AssertClock(60, messages.Timer.Text);
 
+		// A two-day import bought yesterday at this time still has a day to go.
+		PlayerPrefs.SetInt("ViperboughtDay", Today() - 1);
+		garage = StartGarage();
+		Account.instance.Cars[1].ImportTime = 2 * 86400;
+		Open("Garage.OpenCarDealer");
+		Tap("Garage.SelectRight");
+		AssertClock(86400, Child(garage.ImportTimer, "Price"));
+		Assert.False(Account.instance.Cars[1].Unlocked);
+		// Bought on a later day of the year than today: last year, so it is in.
+		PlayerPrefs.SetInt("ViperboughtDay", Today() + 1);
+		StartGarage();
+		Assert.True(Find<MessageSystem>().Completed.IsVisible);
+		PlayerPrefs.SetInt("ViperboughtDay", Today());
+
 		// A start after the import time.
 		PlayerPrefs.SetFloat("ViperboughtTime", PlayerPrefs.GetFloat("ViperboughtTime", 0) - 60);
 		garage = StartGarage();
@@ -361,6 +381,12 @@ public class GarageTests : GameTest
 		Assert.Equal(47600, Account.instance.Money);
 		Assert.Equal("Maxed", Label("IntakePrice"));
 		Assert.True(garage.UpgradeMaxedSprite.IsVisible);
+		// A maxed stat sells nothing more.
+		Tap("Garage.Upgrade");
+		Tap("Garage.UpgradeWithDiamonds");
+		Assert.Equal(47600, Account.instance.Money);
+		Assert.Equal(49, Account.instance.Diamonds);
+		Assert.Equal(5, Account.instance.Cars[1].TorqueUpgrade);
 
 		// Too little money or diamonds asks for the shop.
 		Account.instance.Money = 100;

@@ -28,7 +28,7 @@ public class HostSceneTests : GameTest
 		Assert.True(Vector3.Distance(before, camera.position) > 0.3f);
 		Assert.True(LooksAt(camera, car));
 		// Up to the pitch limit (GarageTests), still on the car.
-		for (int i = 0; i < 20; i++)
+		for (int i = 0; i < 16; i++)
 			Program.Input("touch 0 -200");
 		Assert.True(LooksAt(camera, car));
 

@@ -144,6 +144,14 @@ public class RaceTests : GameTest
 		Assert.Equal(race.Blocks[start + 5].transform.position.z - 60, Finish.z, 3);
 		Assert.Equal(75, race.timeToComplete);
 		Assert.True(Vector3.Distance(race.startPoint.thisBlock.playerSpawn.position, Player.position) < 0.5f);
+
+		// Blocks that can't hold the finish pass it on to the next one: start + 5 is 5 to 7.
+		EngineHost.LoadScene("World");
+		foreach (BlockObject block in Object.FindObjectOfType<Race>().Blocks)
+			block.thisBlock.cantBeFinish = block.thisBlock.index >= 5 && block.thisBlock.index <= 7;
+		EngineHost.Frame();
+		Assert.Equal(8, Races.currentRace.finishBlockIndex);
+		Assert.Equal(Races.currentRace.Blocks[8].transform.position, Races.currentRace.FinishBlock.transform.position);
 	}
 
 	[Fact]
@@ -314,6 +322,19 @@ public class RaceTests : GameTest
 		Assert.True(cars[1] == null);
 		Run(2.5f);
 		Assert.Equal(4, Traffic().Length);
+
+		// A new car comes 5 to the side of the heading, here turned 45°.
+		cars = Traffic();
+		cars[0].transform.position = Player.position + Player.forward * 170;
+		Player.eulerAngles = new Vector3(0, 45, 0);
+		game.playerRigidbody.velocity = Player.forward * 15;
+		RRCCSmartAI fresh = null;
+		for (int i = 0; i < 150 && fresh == null; i++)
+		{
+			Run(0.02f);
+			fresh = Traffic().FirstOrDefault(c => !cars.Contains(c));
+		}
+		Assert.Equal(5, Mathf.Abs(Vector3.Cross(Player.forward, fresh.transform.position - Player.position).y), 1);
 	}
 
 	[Theory]
