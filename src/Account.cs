@@ -2,334 +2,202 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Token: 0x02000016 RID: 22
 public class Account : MonoBehaviour
 {
-	// Token: 0x02000128 RID: 296
 	public enum GameState
 	{
-		// Token: 0x0400055E RID: 1374
 		TakedownRace,
-		// Token: 0x0400055F RID: 1375
 		MarkedMan,
-		// Token: 0x04000560 RID: 1376
 		GangTutorial,
-		// Token: 0x04000561 RID: 1377
 		GangRace,
-		// Token: 0x04000562 RID: 1378
 		BossRace,
-		// Token: 0x04000563 RID: 1379
 		TutorialCatchTheCriminal,
-		// Token: 0x04000564 RID: 1380
 		TutorialPrisonerTransport
 	}
 
-	// Token: 0x02000129 RID: 297
 	public enum LevelRanks
 	{
-		// Token: 0x04000566 RID: 1382
 		Nobody,
-		// Token: 0x04000567 RID: 1383
 		Novice,
-		// Token: 0x04000568 RID: 1384
 		Beginner,
-		// Token: 0x04000569 RID: 1385
 		Intermediate,
-		// Token: 0x0400056A RID: 1386
 		Advanced,
-		// Token: 0x0400056B RID: 1387
 		Expert
 	}
 
-	// Token: 0x0200012A RID: 298
 	public enum VideoState
 	{
-		// Token: 0x0400056D RID: 1389
 		None,
-		// Token: 0x0400056E RID: 1390
 		Fuel,
-		// Token: 0x0400056F RID: 1391
 		DoubleReward,
-		// Token: 0x04000570 RID: 1392
 		FreeMoney
 	}
 
-	// Token: 0x0200012B RID: 299
 	[Serializable]
 	public class Publication
 	{
-		// Token: 0x06000F05 RID: 3845 RVA: 0x000899A7 File Offset: 0x00087DA7
-		public Publication()
-		{
-		}
-
-		// Token: 0x04000571 RID: 1393
 		public string PackageName;
 
-		// Token: 0x04000572 RID: 1394
 		public string InterstitialAndroid;
 
-		// Token: 0x04000573 RID: 1395
 		public string Supersonic;
 
-		// Token: 0x04000574 RID: 1396
 		public string houseAd;
 
-		// Token: 0x04000575 RID: 1397
 		public string fullscreenHouseAd;
 
-		// Token: 0x04000576 RID: 1398
 		public string AnalyticsID;
 
-		// Token: 0x04000577 RID: 1399
 		public string FACEBOOK_APP_ID;
 
-		// Token: 0x04000578 RID: 1400
 		public string FACEBOOK_URL;
 	}
 
-	// Token: 0x0200015C RID: 348
 	[Serializable]
 	public class Gang
 	{
-		// Token: 0x060010F3 RID: 4339 RVA: 0x00093BAF File Offset: 0x00091FAF
-		public Gang()
-		{
-		}
-
-		// Token: 0x04000645 RID: 1605
 		public string Name;
 
-		// Token: 0x04000646 RID: 1606
 		public GameObject CarType;
 
-		// Token: 0x04000647 RID: 1607
 		public List<GameObject> CarTypes = new List<GameObject>();
 
-		// Token: 0x04000648 RID: 1608
 		public Texture2D BossSkin;
 
-		// Token: 0x04000649 RID: 1609
 		public Texture2D MemberSkin;
 
-		// Token: 0x0400064A RID: 1610
 		public Material Body;
 	}
 
-	// Token: 0x0200015E RID: 350
 	[Serializable]
 	public class Settings
 	{
-		// Token: 0x060010F5 RID: 4341 RVA: 0x00093BB7 File Offset: 0x00091FB7
-		public Settings()
-		{
-		}
-
-		// Token: 0x0400067C RID: 1660
 		public bool muteMusic = false;
 
-		// Token: 0x0400067D RID: 1661
 		public bool muteSound = false;
 
-		// Token: 0x0400067E RID: 1662
 		public bool useControls = true;
 
-		// Token: 0x0400067F RID: 1663
 		public bool autoDrift = true;
 	}
 
-	// Token: 0x02000163 RID: 355
 	[Serializable]
 	public class UpgradePreset
 	{
-		// Token: 0x060010FA RID: 4346 RVA: 0x00093C3F File Offset: 0x0009203F
-		public UpgradePreset()
-		{
-		}
-
-		// Token: 0x040006D1 RID: 1745
 		public List<int> values = new List<int>();
 	}
 
-	// Token: 0x02000164 RID: 356
 	[Serializable]
 	public class Car
 	{
-		// Token: 0x060010FB RID: 4347 RVA: 0x00093C48 File Offset: 0x00092048
-		public Car()
-		{
-		}
-
-		// Token: 0x040006D2 RID: 1746
 		public string Name;
 
-		// Token: 0x040006D3 RID: 1747
 		public GameObject Model;
 
-		// Token: 0x040006D4 RID: 1748
 		public GameObject GarageModel;
 
-		// Token: 0x040006D5 RID: 1749
 		public string Logo;
 
-		// Token: 0x040006D6 RID: 1750
 		public float StartSpeed = 0f;
 
-		// Token: 0x040006D7 RID: 1751
 		public float EndSpeed = 0f;
 
-		// Token: 0x040006D8 RID: 1752
 		public float StartTorque = 0f;
 
-		// Token: 0x040006D9 RID: 1753
 		public float EndTorque = 0f;
 
-		// Token: 0x040006DA RID: 1754
 		public float StartBrake = 0f;
 
-		// Token: 0x040006DB RID: 1755
 		public float EndBrake = 0f;
 
-		// Token: 0x040006DC RID: 1756
 		public float StartHandBrake = 0f;
 
-		// Token: 0x040006DD RID: 1757
 		public float EndHandBrake = 0f;
 
-		// Token: 0x040006DE RID: 1758
 		public float StartNitro = 0f;
 
-		// Token: 0x040006DF RID: 1759
 		public float EndNitro = 0f;
 
-		// Token: 0x040006E0 RID: 1760
 		[NonSerialized]
 		public float NitroBurnRate = 0.1f;
 
-		// Token: 0x040006E1 RID: 1761
 		[NonSerialized]
 		public float NitroFillRate = 0.1f;
 
-		// Token: 0x040006E2 RID: 1762
 		public float Nitro = 0f;
 
-		// Token: 0x040006E3 RID: 1763
 		public float StartHealth = 0f;
 
-		// Token: 0x040006E4 RID: 1764
 		public float EndHealth = 0f;
 
-		// Token: 0x040006E5 RID: 1765
 		public int HealthUpgrade = 1;
 
-		// Token: 0x040006E6 RID: 1766
 		public int PowerUpgrade = 1;
 
-		// Token: 0x040006E7 RID: 1767
 		public int TorqueUpgrade = 1;
 
-		// Token: 0x040006E8 RID: 1768
 		public float BrakeUpgrade = 1f;
 
-		// Token: 0x040006E9 RID: 1769
 		public float HandBrakeUpgrade = 1f;
 
-		// Token: 0x040006EA RID: 1770
 		public float NitroUpgrade = 1f;
 
-		// Token: 0x040006EB RID: 1771
 		public int UpgradePreset = 0;
 
-		// Token: 0x040006EC RID: 1772
 		public float scoreMultiplier;
 
-		// Token: 0x040006ED RID: 1773
 		public bool Unlocked = false;
 
-		// Token: 0x040006EE RID: 1774
 		public int Price;
 
-		// Token: 0x040006EF RID: 1775
 		public int DiamondPrice;
 
-		// Token: 0x040006F0 RID: 1776
 		public int LevelRequired;
 
-		// Token: 0x040006F1 RID: 1777
 		public bool inImport = false;
 
-		// Token: 0x040006F2 RID: 1778
 		public bool ImportedAndNotSeen = false;
 
-		// Token: 0x040006F3 RID: 1779
 		public float ImportTime;
 
-		// Token: 0x040006F4 RID: 1780
 		public float boughtTime = 0f;
 
-		// Token: 0x040006F5 RID: 1781
 		public int boughtDay = 0;
 
-		// Token: 0x040006F6 RID: 1782
 		public Material MenuMaterial;
 
-		// Token: 0x040006F7 RID: 1783
 		public int CarColor = 0;
 
-		// Token: 0x040006F8 RID: 1784
 		public List<Texture2D> Decals = new List<Texture2D>();
 
-		// Token: 0x040006F9 RID: 1785
 		public int SelectedDecal = 0;
 
-		// Token: 0x040006FA RID: 1786
 		public Account.CustomizeValues customizeValues;
 	}
 
-	// Token: 0x02000165 RID: 357
 	[Serializable]
 	public class CustomizeValues
 	{
-		// Token: 0x060010FC RID: 4348 RVA: 0x00093CFE File Offset: 0x000920FE
-		public CustomizeValues()
-		{
-		}
-
-		// Token: 0x040006FB RID: 1787
 		public int CarColor = 0;
 
-		// Token: 0x040006FC RID: 1788
 		public int Decal = 0;
 
-		// Token: 0x040006FD RID: 1789
 		public int Exhaust = 0;
 
-		// Token: 0x040006FE RID: 1790
 		public int Neon = 0;
 
-		// Token: 0x040006FF RID: 1791
 		public int Spoiler = 0;
 
-		// Token: 0x04000700 RID: 1792
 		public int Wheel = 0;
 	}
 
-	// Token: 0x02000166 RID: 358
 	[Serializable]
 	public class OneTimePurchaseItem
 	{
-		// Token: 0x060010FD RID: 4349 RVA: 0x00093D06 File Offset: 0x00092106
-		public OneTimePurchaseItem()
-		{
-		}
-
-		// Token: 0x04000701 RID: 1793
 		public string Name;
 
-		// Token: 0x04000702 RID: 1794
 		public int Cost;
 
-		// Token: 0x04000703 RID: 1795
 		public bool Bought;
 	}
 
