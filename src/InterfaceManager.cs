@@ -553,8 +553,8 @@ public class InterfaceManager : MonoBehaviour{
 
     public void UpdatePercentageTrack(int index, int end) {
         // end must be nonzero.
-        int nu = (int)index * 100 / end;
-        PercentageOfTrack.Text = color + nu + colorend + " %";
+        int percentage = index * 100 / end;
+        PercentageOfTrack.Text = color + percentage + colorend + " %";
     }
 
     public void UpdateSpeed() {
@@ -586,10 +586,10 @@ public class InterfaceManager : MonoBehaviour{
     }
 
     public void UpdateNitroBar() {
-        float temp = (GameManager.instance.maxNitro - GameManager.instance.CurrentCar.Nitro);
+        float missingNitro = (GameManager.instance.maxNitro - GameManager.instance.CurrentCar.Nitro);
         // The fill equals Nitro / maxNitro, so 40 of 100 gives 0.4. maxNitro must be nonzero.
-        NitroTilt.FillAmount = 1 - temp / GameManager.instance.maxNitro;
-        NitroArrow.FillAmount = 1 - temp / GameManager.instance.maxNitro;
+        NitroTilt.FillAmount = 1 - missingNitro / GameManager.instance.maxNitro;
+        NitroArrow.FillAmount = 1 - missingNitro / GameManager.instance.maxNitro;
     }
 
     public void Continue() {

@@ -189,9 +189,9 @@ public class LevelSelect : MonoBehaviour
 	{
 		PolicePortrait.IsVisible = false;
 		
-		foreach (dfSprite i in GangPortraits)
+		foreach (dfSprite portrait in GangPortraits)
 		{
-			i.IsVisible = false;
+			portrait.IsVisible = false;
 		}
 	}
 	

@@ -32,7 +32,7 @@ public class RaceManager : MonoBehaviour {
 
     private bool spawningAI;
 
-    private int checkInt;
+    private int checkIndex;
 
     public Transform navigationTarget;
 
@@ -190,11 +190,11 @@ public class RaceManager : MonoBehaviour {
 
         // One car is checked per call. The index restarts at a random position once it runs off
         // the end, which also keeps it valid after removals shrink the list.
-        if (checkInt >= AIsInScene.Count) {
-            checkInt = UnityEngine.Random.Range(0, AIsInScene.Count);
+        if (checkIndex >= AIsInScene.Count) {
+            checkIndex = UnityEngine.Random.Range(0, AIsInScene.Count);
         }
 
-        var ai = AIsInScene[checkInt];
+        var ai = AIsInScene[checkIndex];
 
         var heading = GameManager.instance.Player.transform.TransformDirection(Vector3.forward);
         var diff = (ai.position - GameManager.instance.Player.transform.position);
@@ -207,7 +207,7 @@ public class RaceManager : MonoBehaviour {
             AIsPresent--;
         }
 
-        checkInt++;
+        checkIndex++;
     }
     
     void UpdateLogic() {
@@ -256,11 +256,11 @@ public class RaceManager : MonoBehaviour {
         var car = AIPool[UnityEngine.Random.Range(0, AIPool.Count)];
         var randomSpawnAI = GameObject.Instantiate(car, Vector3.zero, Quaternion.identity) as Transform;
 
-        var randomNegitive = (UnityEngine.Random.Range(0, 2) == 1) ? 1 : -1;
+        var randomSign = (UnityEngine.Random.Range(0, 2) == 1) ? 1 : -1;
 
         // The spawn point is 7.5 units behind the player, with a 5 unit offset to a random side
         // along the player's forward turned a right angle on the ground.
-        Vector3 spawn = GameManager.instance.Player.transform.position + (GameManager.instance.Player.transform.forward * -7.5f) + (new Vector3(GameManager.instance.Player.transform.forward.z, 0, -GameManager.instance.Player.transform.forward.x) * (5 * randomNegitive));
+        Vector3 spawn = GameManager.instance.Player.transform.position + (GameManager.instance.Player.transform.forward * -7.5f) + (new Vector3(GameManager.instance.Player.transform.forward.z, 0, -GameManager.instance.Player.transform.forward.x) * (5 * randomSign));
         randomSpawnAI.position = spawn + new Vector3(0, 0.5f, 0);
         randomSpawnAI.transform.LookAt(instance.navigationTarget.position);
         var ai = randomSpawnAI.GetComponent<RRCCSmartAI>();
@@ -917,7 +917,7 @@ public class RaceManager : MonoBehaviour {
 
         float startTime = Time.time;
         float journeyLength = Vector3.Distance(Start.position, End.position);
-        bool bleh = false;
+        bool fadeStarted = false;
 
         float fracJourney = 0;
         if (soundToPlay != null) {
@@ -930,13 +930,13 @@ public class RaceManager : MonoBehaviour {
             fracJourney = distCovered / journeyLength;
             StartAnimationCamera.transform.position = Vector3.Lerp(Start.position, End.position, Mathf.SmoothStep(0f, 1f, fracJourney));
 
-            if (!bleh) {
+            if (!fadeStarted) {
                 // At 70 percent of the move the screen starts fading to black, ready for the next
                 // item.
                 if (fracJourney > 0.7f) {
                     StopCoroutine("Fade");
                     StartCoroutine("Fade", true);
-                    bleh = true;
+                    fadeStarted = true;
                 }
             }
             yield return new WaitForEndOfFrame();

@@ -93,24 +93,24 @@ public class TutorialManager : MonoBehaviour {
 			}
 			//garage tutorial can't be triggered only by switching scenes
 			if (trigger == "startGarage") {
-				Tutorial T = Tutorials [tutorialState];
+				Tutorial tutorial = Tutorials [tutorialState];
 				// "Start" and "Car Dealer" are matched by Name, so renaming them in the inspector
 				// skips these branches.
-				if (T.Name == "Start") {
+				if (tutorial.Name == "Start") {
 					if (GarageTutorialContainer != null) {
 						GarageTutorialContainer.IsVisible = true;
 					}
 					T_TextA.IsVisible = true;
 					return true;
 				}
-                else if (T.Name == "Car Dealer") {
+                else if (tutorial.Name == "Car Dealer") {
 // Car Dealer states 0 and 1 are handled here instead of through Events. Any other state falls
 // through to the event lookup.
-if (T.state == 0) {
+if (tutorial.state == 0) {
 						ExplainCarDealer ();
 						return true;
 					}
-					else if(T.state == 1) {
+					else if(tutorial.state == 1) {
 						(FindObjectOfType(typeof(LevelSelect)) as LevelSelect).showLevelSelect();
 						ExplainLadderProgression();
 						return true;
@@ -125,13 +125,13 @@ if (T.state == 0) {
 			}
 			// Only the event at the current state is checked. A trigger for a later event is
 			// ignored until IncreaseState reaches it.
-			Tutorial.Event E = Tutorials [tutorialState].Events [Tutorials [tutorialState].state];
+			Tutorial.Event tutorialEvent = Tutorials [tutorialState].Events [Tutorials [tutorialState].state];
 
-			if (E.TriggerMethod == trigger) {
+			if (tutorialEvent.TriggerMethod == trigger) {
 				
 				// Invoke schedules the named method instead of calling it here, so its effects are
 				// not yet applied when this returns true.
-				Invoke (E.TargetMethod, 0);
+				Invoke (tutorialEvent.TargetMethod, 0);
 				return true;
 			}
 			return false;
@@ -139,10 +139,10 @@ if (T.state == 0) {
 			// The first incomplete tutorial whose trigger matches wins. Each stand-alone tutorial
 			// uses only its first event, so every one needs at least one event.
 			for (int i = 0; i < StandAloneTutorials.Count; i++) {
-				var E = StandAloneTutorials [i].Events [0];
+				var tutorialEvent = StandAloneTutorials [i].Events [0];
 				if (StandAloneTutorials [i].completed == false) {
-					if (E.TriggerMethod == trigger) {
-						Invoke (E.TargetMethod, 0);
+					if (tutorialEvent.TriggerMethod == trigger) {
+						Invoke (tutorialEvent.TargetMethod, 0);
 						return true;
 					}
 				}
@@ -519,10 +519,10 @@ if (T.state == 0) {
 	public void TextAnimation(dfSprite window)
 	{
 		// Panels without TutorialText only fade in, with no text effect.
-		TutorialText TT =  window.GetComponent<TutorialText>();
-		if (TT != null)
+		TutorialText tutorialText =  window.GetComponent<TutorialText>();
+		if (tutorialText != null)
 		{
-			TT.ShowText();
+			tutorialText.ShowText();
 		}
 	}
 	/// <summary>
