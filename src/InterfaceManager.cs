@@ -377,7 +377,7 @@ public class InterfaceManager : MonoBehaviour{
         }
         money = int.Parse(totalLabel.transform.FindChild("Price").GetComponent<dfLabel>().Text);
         amount = money / 75;
-        speed = 0.75f / (float)money;
+        speed = 0.75f / money;
         yield return StartCoroutine(ItemAnimation(totalLabel, money, amount, speed));
         topBar.UpdateTopBar();
         skip = true;
@@ -479,12 +479,12 @@ public class InterfaceManager : MonoBehaviour{
         // Half of the doubled total is the pre-video total, which is shown as the video bonus.
         int money = Account.instance.currentRaceDoekoez/2;
         int amount = money / 75;
-        float speed = 0.75f / (float)money;
+        float speed = 0.75f / money;
         yield return StartCoroutine(ItemAnimation(RewardEntries[currentVideoRewardLabel], money, amount, speed));
 
         money = Account.instance.currentRaceDoekoez;
         amount = money / 75;
-        speed = 0.75f / (float)money;
+        speed = 0.75f / money;
         yield return StartCoroutine(ItemAnimation(totalLabel, money, amount, speed));
         yield return null;
     }
@@ -608,7 +608,7 @@ public class InterfaceManager : MonoBehaviour{
         // first two stars and leaves the rest empty. A fractional value fills one star partly.
         // Stars needs at least five entries.
         int step = Account.instance.MaxLevel / 5;
-        float starsLeft = (float)step * ((float)Account.instance.LevelCareer / (float)Account.instance.MaxLevel) ;
+        float starsLeft = step * ((float)Account.instance.LevelCareer / Account.instance.MaxLevel) ;
         for (int i = 0; i < 5; i++) {
             Stars[i].Value = Mathf.Clamp(starsLeft, 0, 1);
             starsLeft--;

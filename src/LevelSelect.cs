@@ -342,7 +342,7 @@ public class LevelSelect : MonoBehaviour
     	{
     	    TutorialManager.instance.GarageTutorialContainer.IsVisible = true;
     	    // Needs a smack-talk panel for every gang reached. For example, level 8 gives index 1.
-    	    int activeGangGroup = Mathf.FloorToInt((float)((Account.instance.LevelCareer-1) / 4));
+    	    int activeGangGroup = Mathf.FloorToInt(((Account.instance.LevelCareer-1) / 4));
     	    Garage.instance.OpacityAnimationHandler(new Garage.OpacityOptions(null, BossSmackTalk[activeGangGroup]));
     	} else {
     	    OpenOneTimPurchaseScreen();
@@ -352,7 +352,7 @@ public class LevelSelect : MonoBehaviour
     public void CloseSmackTalk()
     {
         // Must use the same index as PlayRace so the same panel is hidden.
-        int activeGangGroup = Mathf.FloorToInt((float)((Account.instance.LevelCareer-1) / 4));
+        int activeGangGroup = Mathf.FloorToInt(((Account.instance.LevelCareer-1) / 4));
 	    Garage.instance.OpacityAnimationHandler(new Garage.OpacityOptions(BossSmackTalk[activeGangGroup], null));
 	    
 	    Garage.instance.OpacityAnimationHandler(new Garage.OpacityOptions(TutorialManager.instance.GarageTutorialContainer, null));

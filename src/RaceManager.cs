@@ -726,7 +726,7 @@ public class RaceManager : MonoBehaviour {
 
             // For example, 8 cars, LevelCareer 5 and MaxLevel 20 give carFactor 2, so speed is 1 +
             // 0.25 + 0.25 = 1.5 times the player's.
-            var carFactor = ((float)Account.instance.Cars.Count * ((float)Account.instance.LevelCareer / (float)Account.instance.MaxLevel));
+            var carFactor = (Account.instance.Cars.Count * ((float)Account.instance.LevelCareer / Account.instance.MaxLevel));
             // A positive customMaxspeed replaces the formula; GangTutorial passes 0.5.
             if (customMaxspeed > 0) {
                 ai.maxspeed = GameManager.instance.playerController.maxspeed * customMaxspeed;

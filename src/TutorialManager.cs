@@ -616,38 +616,36 @@ if (tutorial.state == 0) {
 
 	IEnumerator FadeInOpacityAnimation(dfControl item)
 	{
-		dfControl to = item;
 		// The step is fixed from the frame this starts in, aiming at about 0.3 s. Example: at 60
 		// fps the step is about 0.056, so the fade takes about 18 frames.
 		float speed = Time.unscaledDeltaTime / 0.3f;
-		if (to != null) {
-			to.Opacity = 0f;
-			to.IsVisible = true;
+		if (item != null) {
+			item.Opacity = 0f;
+			item.IsVisible = true;
 			// The loop stops past 0.99 and then sets exactly 1, so float drift cannot leave the
 			// panel slightly transparent.
-			while (to.Opacity <= 0.99f) {
-				to.Opacity += speed;
+			while (item.Opacity <= 0.99f) {
+				item.Opacity += speed;
 				yield return new WaitForEndOfFrame ();
 			}
-			to.Opacity = 1f;
+			item.Opacity = 1f;
 		}
 		yield return null;
 	}
 	IEnumerator FadeOutOpacityAnimation(dfControl item)
 	{
-		dfControl to = item;
 		float speed = Time.unscaledDeltaTime / 0.3f;
-		if (to != null) {
-			to.IsVisible = true;
-			to.Opacity = 1f;
+		if (item != null) {
+			item.IsVisible = true;
+			item.Opacity = 1f;
 
-			while (to.Opacity >= 0.01f) {
-				to.Opacity -= speed;
+			while (item.Opacity >= 0.01f) {
+				item.Opacity -= speed;
 				yield return new WaitForEndOfFrame ();
 			}
-			to.IsVisible = false;
+			item.IsVisible = false;
 			// Opacity is reset after hiding so the next IsVisible = true shows the panel fully.
-			to.Opacity = 1f;
+			item.Opacity = 1f;
 		}
 		yield return null;
 	}
